@@ -1,0 +1,17 @@
+namespace ZensaLor.CSEventArgs
+{
+    /// <summary>
+    /// Log levels run from 0, the lowest, up to 6, the highest, so levels can be compared as
+    /// numbers.
+    /// </summary>
+    public enum CSLogLevel
+    {
+        LoMasBajo = 0,
+        MuyBajo = 1,
+        Bajo = 2,
+        Normal = 3,
+        Alto = 4,
+        MuyAlto = 5,
+        LoMasAlto = 6
+    }
+}

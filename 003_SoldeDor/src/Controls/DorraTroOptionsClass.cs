@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Data;
+using System.ComponentModel;
+using System.Reflection;
+using SoldeDor;
+using SoldeDor.Classes;
+using ZensaLor.Options;
+using ZensaLor.Classes;
+using ZensaLor.Controls;
+
+namespace SoldeDor.Controls
+{
+    public class DorraTroOptionsClass: DorraTroOptionsBase, ISerializable, ICloneable
+    {
+        private string _TableName = "";
+        private TSyncCloud _WSClient;
+
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public TSyncCloud WSClient {
+            get {
+                return this._WSClient;
+            }
+            // A new client can serve different field definitions, so they are marked for reload on
+            // every assignment.
+            set {
+                this._WSClient = value;
+                this.SetMustReloadFieldDefinitions();
+            }
+        }
+
+        public string TableName {
+            get {
+                return this._TableName;
+            }
+            // Changing the table changes the field set, so definitions are marked for reload even
+            // when the same name is assigned again.
+            set {
+                this._TableName = value;
+                this.SetMustReloadFieldDefinitions();
+            }
+        }
+
+        /// <summary>
+        /// Empty default handlers let these events be raised without a null check.
+        /// </summary>
+        public event System.EventHandler OnDataLoaded = delegate {};
+        public event System.EventHandler OnDataLoading = delegate { };
+        public event ZensaLor.Controls.OnCSGridErrorEventHandler OnCSLoadingDataError = delegate { };
+        public event ZensaLor.Controls.OnCSGridErrorEventHandler OnCSInsertDataError = delegate { };
+        public event ZensaLor.Controls.OnCSGridErrorEventHandler OnCSUpdateDataError = delegate { };
+        public event ZensaLor.Controls.OnCSGridErrorEventHandler OnCSDeleteDataError = delegate { };
+
+        public DorraTroOptionsClass() : base()
+        {
+        }
+
+        protected DorraTroOptionsClass(SerializationInfo info, StreamingContext context)
+            : this()
+        {
+            if (info == null) throw new ArgumentNullException("info");
+            // Every public instance property is read back by name, so each one must have been
+            // written by GetObjectData; a missing name makes GetValue throw and stops
+            // deserialization.
+            foreach (var pi in this.GetType().GetProperties(BindingFlags.Public|BindingFlags.Instance))
+            {
+                // Setting WSClient or TableName here also flags field definitions for reload, so
+                // restored objects never reuse stale definitions.
+                pi.SetValue(this, info.GetValue(pi.Name, pi.PropertyType),null);
+            }
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            if (info == null) throw new ArgumentNullException("info");
+            // The property set written here must match what the constructor reads, including
+            // properties inherited from the base class.
+            foreach (var pi in this.GetType().GetProperties(BindingFlags.Public|BindingFlags.Instance|BindingFlags.FlattenHierarchy))
+            {
+                info.AddValue(pi.Name, pi.GetValue(this, null));
+            }
+        }
+
+        public void FromDorraTroOptionsBase(DorraTroOptionsBase opts)
+        {
+            var of_property_bases = typeof(DorraTroOptionsBase).GetProperties(BindingFlags.Public|BindingFlags.Instance);
+            var this_type = this.GetType();
+            foreach (var pb in of_property_bases)
+            {
+                // Match the property by name on the runtime type, so a hidden or redeclared member
+                // in a derived class is the one that gets written.
+                var pfound = this_type.GetProperty(pb.Name);
+                if (pfound != null)
+                {
+                    // Do NOT use CanWrite => It will never be able to modifay a "Record.RecordDef" property
+                    try
+                    {
+                        pfound.SetValue(this, pb.GetValue(opts, null), null);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+        }
+
+        public GetRecords_Result GetData()
+        {
+            // These overloads pass the stored client and table to the base operations; both should
+            // be set before calling.
+            return GetData(this.WSClient, this.TableName);
+        }
+
+        public GetRecords_Result GetData(GetRecordsOptions opts)
+        {
+            return this.GetData(this.WSClient, this.TableName, opts);
+        }
+
+        public GetRecords_Result GetData(GetRecordsOptions opts, string LSD)
+        {
+            return this.GetData(this.WSClient, this.TableName, opts, LSD);
+        }
+
+        public Dictionary<string, GetAppTables_FieldClass> GetFieldDefinitions()
+        {
+            return base.GetFieldDefinitions(this.WSClient, this.TableName);
+        }
+
+        public SaveRecords_Result SendToUpdateData(List<Dictionary<string, string>> datos)
+        {
+            return this.SendToUpdateData(this.WSClient, this.TableName, datos);
+        }
+
+        public ZensaLor.Controls.ShowDataFormResponse ShowDataForm()
+        {
+            return this.ShowDataForm(new Dictionary<string, Object>());
+        }
+
+        public ZensaLor.Controls.ShowDataFormResponse ShowDataForm(Dictionary<string, Object> current_values)
+        {
+            return this.ShowDataForm(current_values, new ShowDataFormOptions());
+        }
+
+        public ZensaLor.Controls.ShowDataFormResponse ShowDataForm(Dictionary<string, Object> current_values, ShowDataFormOptions opciones)
+        {
+            return this.ShowDataForm(this.WSClient, this.TableName, current_values, opciones);
+        }
+    }
+}
