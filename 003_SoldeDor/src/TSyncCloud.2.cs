@@ -6,6 +6,7 @@ using System.IO;
 using ZensaLor;
 using ZensaLor.Classes;
 using ZensaLor.Internals;
+using CSEventArgs = ZensaLor.CSEventArgs;
 
 namespace SoldeDor
 {

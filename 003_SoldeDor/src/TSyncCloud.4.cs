@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using ZensaLor;
 using ZensaLor.Classes;
 using ZensaLor.Options;
+using CSEventArgs = ZensaLor.CSEventArgs;
 
 using SoldeDor.CS_WS;
 using SoldeDor.Internals;
@@ -366,6 +367,341 @@ namespace SoldeDor
             // returned.
             resultado = _LoadErrorMessage(resultado);
 
+            return resultado;
+        }
+
+        /// <summary>
+        /// Hace login si es necesario y devuelve AuthData como lo montan _DeleteFile y _FileExists.
+        /// Con MustEncryptData crea en encdetails la clave y el IV de la llamada, cifra AuthData
+        /// con ellos y devuelve en encstring ese par cifrado con la clave de la app.
+        /// </summary>
+        private string _GetFileAuthData(Internals.EncDetails encdetails, out string encstring)
+        {
+            string authdata = "";
+            encstring = "";
+            _Token = "";
+
+            if (this.NeedsLogin)
+            {
+                if (!_LoginUserAndSetToken())
+                {
+                    _CheckAndLaunchGeneralException(new Exception("Error al autenticar"));
+                }
+                authdata = JsonConvert.SerializeObject(new Internals.AuthClass()
+                {
+                    appkey = this.AppRegistryKey,
+                    imei = this.DeviceID,
+                    apikey = this.ApiKey,
+                    apisecret = this.ApiSecret,
+                    token = _Token,
+                    user = UserName
+                }, new JsonSerializerSettings
+                {
+                    NullValueHandling = NullValueHandling.Ignore
+                });
+            }
+
+            if (MustEncryptData)
+            {
+                encdetails.key = Internals.Utils.GenerateRandomString(16);
+                encdetails.iv = Internals.Utils.GenerateRandomString(16);
+                authdata = Internals.Utils.EncryptString(authdata, encdetails.key, encdetails.iv);
+                encstring = Internals.Utils.EncryptString(JsonConvert.SerializeObject(encdetails), AppEncryptKey, AppEncryptIV);
+            }
+            return authdata;
+        }
+
+        /// <summary>
+        /// Cifra con la clave de la llamada cuando MustEncryptData está activo.
+        /// </summary>
+        private string _EncryptIfNeeded(string texto, Internals.EncDetails encdetails)
+        {
+            return MustEncryptData ? Internals.Utils.EncryptString(texto, encdetails.key, encdetails.iv) : texto;
+        }
+
+        private string _DecryptIfNeeded(string texto, Internals.EncDetails encdetails)
+        {
+            return MustEncryptData ? Internals.Utils.DecryptString(texto, encdetails.key, encdetails.iv) : texto;
+        }
+
+        /// <summary>
+        /// Sube un fichero por partes del tamaño de opciones.MaxFilePacket. El servidor da el
+        /// FileID en la primera parte y, en la última, Finished, el SHA y el registro guardado en
+        /// la tabla si las opciones la nombran. Cierra el stream leído.
+        /// </summary>
+        private UploadFile_Result _UploadFile(System.IO.Stream stFichero, ZensaLor.Internals.UploadFileOptionsClass opciones)
+        {
+            _LaunchLogEvent("UploadFile", CSEventArgs.CSLogLevel.Debug);
+            UploadFile_Result res = new UploadFile_Result();
+            Internals.EncDetails _encdetails = new Internals.EncDetails();
+
+            try
+            {
+                string encstring;
+                string authdata = _GetFileAuthData(_encdetails, out encstring);
+                string sdata = _EncryptIfNeeded(JsonConvert.SerializeObject(opciones.Datos, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), _encdetails);
+                string sfunctionoptions = JsonConvert.SerializeObject(new ZensaLor.Options.FunctionOptions(ZensaLor.Options.FunctionOptions.ReturnModeEnum.All, ZensaLor.Options.FunctionOptions.ReturnFormatEnum.JSON).GetStringOptions());
+
+                long sizeOfPart = opciones.MaxFilePacket;
+                int numberofparts = Convert.ToInt32(Math.Ceiling(stFichero.Length / (double)sizeOfPart));
+
+                var data = new Dictionary<string, object>
+                {
+                    { "WSFileID", "" },
+                    { "WSFilePart", 0 },
+                    { "WSTotalFileParts", numberofparts },
+                    { "TableName", opciones.TableName },
+                    { "FieldName", opciones.FieldName },
+                    { "MimeFieldName", opciones.MimeFieldName },
+                    { "ActionsFieldName", opciones.ActionsFieldName },
+                    { "TableVersion", opciones.TableVersion },
+                    { "DocmanagerCompatible", opciones.DocmanagerCompatible },
+                    { "ModoNombre", opciones.ModoNombre.ToString() },
+                    { "ModoAccion", opciones.ModoAccion.ToString() }
+                };
+
+                OnCSFileUploadStart(this, new CSEventArgs.CSFileTransferProgressArguments(opciones.FileName, opciones.FileConfigID, 0, sizeOfPart, -1L, stFichero.Length, -1L, opciones.Tag));
+
+                for (int i = 0; i < numberofparts; i++)
+                {
+                    byte[] bufferFichero = new byte[Math.Min(sizeOfPart, stFichero.Length - sizeOfPart * i)];
+                    stFichero.Read(bufferFichero, 0, bufferFichero.Length);
+                    data["WSFilePart"] = (i + 1);
+                    string strdata = JsonConvert.SerializeObject(data);
+
+                    _LaunchLogEvent("UploadFile: Call WS", CSEventArgs.CSLogLevel.DebugVerbose);
+                    _LaunchLogEvent("UploadFile: FileConfigID: " + opciones.FileConfigID, CSEventArgs.CSLogLevel.DebugVerbose);
+                    _LaunchLogEvent("UploadFile: FileName: " + opciones.FileName, CSEventArgs.CSLogLevel.DebugVerbose);
+                    _LaunchLogEvent("UploadFile: OtherJSONData: " + strdata, CSEventArgs.CSLogLevel.DebugVerbose);
+
+                    OnCSFileUploadProgress(this, new CSEventArgs.CSFileTransferProgressArguments(opciones.FileName, opciones.FileConfigID, i + 1, sizeOfPart, bufferFichero.Length, stFichero.Length, stFichero.Position, opciones.Tag));
+
+                    string responsetext = _WS.UploadFile(encstring, authdata, AppName, AppVersion, opciones.FileConfigID, opciones.FileName, sdata,
+                        _EncryptIfNeeded(Convert.ToBase64String(bufferFichero), _encdetails), strdata, sfunctionoptions);
+
+                    try
+                    {
+                        res.ResponseRawMessage = _DecryptIfNeeded(responsetext, _encdetails);
+                        Resp_UploadFile_Normal r = JsonConvert.DeserializeObject<Resp_UploadFile_Normal>(res.ResponseRawMessage);
+                        res.ErrorCode = r.ERR;
+                        if (r.ERR == 0)
+                        {
+                            data["WSFileID"] = r.RES.FileID;
+                            if (r.RES.Finished)
+                            {
+                                res.FileID = r.RES.FileID;
+                                res.Finished = r.RES.Finished;
+                                res.SHA = r.RES.SHA;
+                                if (r.RES.SAVERESULT.Count > 0)
+                                {
+                                    res.DatosGuardadosEnTabla = r.RES.SAVERESULT[0];
+                                    res.LSD = r.RES.LSD;
+                                    res.RegFileID = r.RES.RegFileID;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            res.ErrorSave = r.RES.ERRSAVE;
+                            _LaunchLogEvent("UploadFile: Error: " + r.ERR, CSEventArgs.CSLogLevel.Error);
+                            _CheckAndLaunchGeneralException(new WSOperationException("Error al subir el fichero", r.ERR));
+                            break;
+                        }
+                    }
+                    catch (Exception exc)
+                    {
+                        res.ErrorCode = -1;
+                        res.ErrorMessage = "Error: " + exc.Message;
+                        break;
+                    }
+                }
+
+                OnCSFileUploadFinish(this, new CSEventArgs.CSFileTransferProgressArguments(opciones.FileName, opciones.FileConfigID, numberofparts, sizeOfPart, stFichero.Length, stFichero.Length, stFichero.Length, opciones.Tag));
+                stFichero.Close();
+            }
+            catch (WSOperationException exc)
+            {
+                res.ErrorCode = -1;
+                res.ErrorMessage = "Error: " + exc.Message;
+                _CheckAndLaunchGeneralException(exc);
+            }
+            catch (Exception exc)
+            {
+                res.ErrorMessage = "Error general: " + exc.Message;
+                _LaunchLogEvent("UploadFile: Error General: " + exc.Message, CSEventArgs.CSLogLevel.Error);
+                _LaunchRequestErrorEvent(exc);
+            }
+
+            res = _LoadErrorMessage(res);
+            return res;
+        }
+
+        /// <summary>
+        /// Baja un fichero por partes de filepacketsize bytes y las escribe en stDestino, que no se
+        /// cierra. SetDownloadOK va en cada petición y el servidor lo aplica al servir la última.
+        /// </summary>
+        private DownloadFile_Result _DownloadFile(System.IO.Stream stDestino, string FileConfigID, string filename, Dictionary<string, object> datos, bool SetDownloadOKAtFinish, long filepacketsize, object tag)
+        {
+            _LaunchLogEvent("DownloadFile", CSEventArgs.CSLogLevel.Debug);
+            DownloadFile_Result res = new DownloadFile_Result();
+            Internals.EncDetails _encdetails = new Internals.EncDetails();
+
+            if (string.IsNullOrEmpty(FileConfigID))
+            {
+                FileConfigID = DefaultFileConfigID;
+            }
+
+            try
+            {
+                string encstring;
+                string authdata = _GetFileAuthData(_encdetails, out encstring);
+                string sdata = _EncryptIfNeeded(JsonConvert.SerializeObject(datos, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), _encdetails);
+                string sfunctionoptions = JsonConvert.SerializeObject(new ZensaLor.Options.FunctionOptions(ZensaLor.Options.FunctionOptions.ReturnModeEnum.All, ZensaLor.Options.FunctionOptions.ReturnFormatEnum.JSON).GetStringOptions());
+
+                var dataobject = new Dictionary<string, object>
+                {
+                    { "WSFilePart", 0 },
+                    { "WSSizeOfPart", filepacketsize },
+                    { "SetDownloadOK", SetDownloadOKAtFinish }
+                };
+
+                bool endofdownload = false;
+                int numparts = 1;
+
+                OnCSFileDownloadStart(this, new CSEventArgs.CSFileTransferProgressArguments(filename, FileConfigID, 0, filepacketsize, -1L, -1L, -1L, tag));
+
+                while (!endofdownload)
+                {
+                    dataobject["WSFilePart"] = numparts;
+                    string strdata = JsonConvert.SerializeObject(dataobject);
+
+                    _LaunchLogEvent("DownloadFile: Call WS", CSEventArgs.CSLogLevel.DebugVerbose);
+                    _LaunchLogEvent("DownloadFile: FileConfigID: " + FileConfigID, CSEventArgs.CSLogLevel.DebugVerbose);
+                    _LaunchLogEvent("DownloadFile: FileName: " + filename, CSEventArgs.CSLogLevel.DebugVerbose);
+                    _LaunchLogEvent("DownloadFile: OtherJSONData: " + strdata, CSEventArgs.CSLogLevel.DebugVerbose);
+
+                    string responsetext = _WS.DownloadFile(encstring, authdata, AppName, AppVersion, FileConfigID, filename, sdata, strdata, sfunctionoptions);
+
+                    try
+                    {
+                        res.ResponseRawMessage = _DecryptIfNeeded(responsetext, _encdetails);
+                        Resp_DownloadFile_Normal r = JsonConvert.DeserializeObject<Resp_DownloadFile_Normal>(res.ResponseRawMessage);
+                        res.ErrorCode = r.ERR;
+                        if (r.ERR == 0)
+                        {
+                            byte[] fileBytes = Convert.FromBase64String(r.RES.FileData);
+                            stDestino.Write(fileBytes, 0, fileBytes.Length);
+
+                            OnCSFileDownloadProgress(this, new CSEventArgs.CSFileTransferProgressArguments(filename, FileConfigID, numparts, filepacketsize, fileBytes.Length, r.RES.Size, filepacketsize * (numparts - 1) + fileBytes.Length, tag));
+
+                            if (r.RES.Size <= (filepacketsize * numparts))
+                            {
+                                endofdownload = true;
+                                res.Mime = r.RES.Mime;
+                                res.Name = r.RES.Name;
+                                res.Size = r.RES.Size;
+                                res.SHA = r.RES.SHA;
+                            }
+                            numparts += 1;
+                        }
+                        else
+                        {
+                            _LaunchLogEvent("DownloadFile: Error: " + r.ERR, CSEventArgs.CSLogLevel.Error);
+                            _CheckAndLaunchGeneralException(new WSOperationException("Error al descargar el fichero", r.ERR));
+                            break;
+                        }
+                    }
+                    catch (Exception exc)
+                    {
+                        res.ErrorCode = -1;
+                        res.ErrorMessage = "Error: " + exc.Message;
+                        break;
+                    }
+                }
+
+                OnCSFileDownloadFinish(this, new CSEventArgs.CSFileTransferProgressArguments(filename, FileConfigID, numparts - 1, filepacketsize, res.Size, res.Size, res.Size, tag));
+            }
+            catch (WSOperationException exc)
+            {
+                res.ErrorCode = -1;
+                res.ErrorMessage = "Error: " + exc.Message;
+                _CheckAndLaunchGeneralException(exc);
+            }
+            catch (Exception exc)
+            {
+                res.ErrorMessage = "Error general: " + exc.Message;
+                _LaunchLogEvent("DownloadFile: Error General: " + exc.Message, CSEventArgs.CSLogLevel.Error);
+                _LaunchRequestErrorEvent(exc);
+            }
+
+            res = _LoadErrorMessage(res);
+            return res;
+        }
+
+        /// <summary>
+        /// Lista los ficheros de un tipo (FileConfigID) que casan con los datos.
+        /// </summary>
+        private GetListOfFiles_Result _GetListOfFiles(string FileConfigID, Dictionary<string, object> datos)
+        {
+            _LaunchLogEvent("GetListOfFiles", CSEventArgs.CSLogLevel.Debug);
+            GetListOfFiles_Result resultado = new GetListOfFiles_Result();
+            Internals.EncDetails _encdetails = new Internals.EncDetails();
+
+            if (string.IsNullOrEmpty(FileConfigID))
+            {
+                FileConfigID = DefaultFileConfigID;
+            }
+
+            try
+            {
+                string encstring;
+                string authdata = _GetFileAuthData(_encdetails, out encstring);
+                string sdata = _EncryptIfNeeded(JsonConvert.SerializeObject(datos, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), _encdetails);
+                string sfunctionoptions = JsonConvert.SerializeObject(new ZensaLor.Options.FunctionOptions(ZensaLor.Options.FunctionOptions.ReturnModeEnum.All, ZensaLor.Options.FunctionOptions.ReturnFormatEnum.JSON).GetStringOptions());
+
+                _LaunchLogEvent("GetListOfFiles: Call WS", CSEventArgs.CSLogLevel.Extend);
+                _LaunchLogEvent("GetListOfFiles: FileConfigID: " + FileConfigID, CSEventArgs.CSLogLevel.Extend);
+
+                string responsetext = _WS.GetListOfFiles(encstring, authdata, AppName, AppVersion, FileConfigID, sdata, sfunctionoptions);
+
+                try
+                {
+                    resultado.ResponseRawMessage = _DecryptIfNeeded(responsetext, _encdetails);
+                    Resp_GetListOfFiles_Normal respstructure = JsonConvert.DeserializeObject<Resp_GetListOfFiles_Normal>(resultado.ResponseRawMessage);
+                    resultado.ErrorCode = respstructure.ERR;
+                    if (respstructure.ERR == 0)
+                    {
+                        foreach (Resp_DownloadFile_Record f in respstructure.RES)
+                        {
+                            resultado.ListaFicheros.Add(new File_Record { Name = f.Name, Mime = f.Mime, SHA = f.SHA, Size = f.Size });
+                        }
+                    }
+                    else
+                    {
+                        _LaunchLogEvent("GetListOfFiles: Error: " + respstructure.ERR, CSEventArgs.CSLogLevel.Error);
+                        _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", respstructure.ERR));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    resultado.ErrorCode = -1;
+                    resultado.ErrorMessage = "Error: " + ex.Message;
+                }
+            }
+            catch (WSOperationException ex)
+            {
+                resultado.ErrorCode = -1;
+                resultado.ErrorMessage = "Error: " + ex.Message;
+                _CheckAndLaunchGeneralException(ex);
+            }
+            catch (Exception ex)
+            {
+                resultado.ErrorMessage = "Error general: " + ex.Message;
+                _LaunchLogEvent("GetListOfFiles: Error General: " + ex.Message, CSEventArgs.CSLogLevel.Error);
+                _LaunchRequestErrorEvent(ex);
+            }
+
+            resultado = _LoadErrorMessage(resultado);
             return resultado;
         }
 

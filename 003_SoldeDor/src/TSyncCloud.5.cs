@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using SoldeDor.Requests;
 using SoldeDor.Responses;
 using Newtonsoft.Json;
 using CSClasses = ZensaLor.Classes;

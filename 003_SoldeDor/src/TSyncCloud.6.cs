@@ -54,7 +54,7 @@ namespace SoldeDor
             GetLastVersionInfo_Updates_Result result = new GetLastVersionInfo_Updates_Result();
             string fo = "";
             _Token = "";
-            fo = JsonConvert.SerializeObject(new FunctionOptions(FunctionOptions.ReturnModeEnum.JSON, FunctionOptions.ReturnFormatEnum.ByDefault).GetStringOptions());
+            fo = JsonConvert.SerializeObject(new FunctionOptions(FunctionOptions.ReturnFormatEnum.JSON, FunctionOptions.ReturnModeEnum.ByDefault).GetStringOptions());
             try
             {
                 _LaunchLogEvent("GetLastAppVersionInfo: Call WS", CSLogLevel.Info);
@@ -107,7 +107,7 @@ namespace SoldeDor
             GetLastVersionInfo_Updates_Result result = new GetLastVersionInfo_Updates_Result();
             string fo = "";
             _Token = "";
-            fo = JsonConvert.SerializeObject(new FunctionOptions(FunctionOptions.ReturnModeEnum.JSON, FunctionOptions.ReturnFormatEnum.ByDefault).GetStringOptions());
+            fo = JsonConvert.SerializeObject(new FunctionOptions(FunctionOptions.ReturnFormatEnum.JSON, FunctionOptions.ReturnModeEnum.ByDefault).GetStringOptions());
             try
             {
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: Call WS", CSLogLevel.Info);
@@ -239,7 +239,7 @@ namespace SoldeDor
         private void _TimerSincronizarCallback(object parametro)
         {
             SyncBetweenLocalAndCloud();
-            _TimerStartSincro = new System.Threading.Timer(_TimerStartSyncroTimerCallback, null, AutoSyncSeconds, Timeout.Infinite);
+            _TimerStartSincro = new System.Threading.Timer(_TimerStartSyncroTimerCallback, null, AutoSyncSeconds * 1000, Timeout.Infinite);
         }
         private void _TimerStartSyncroTimerCallback(object parametro)
         {
@@ -432,6 +432,10 @@ namespace SoldeDor
         /// </summary>
         /// <param name="message"></param>
         /// <param name="nivel"></param>
+        private void _LaunchLogEvent(string message)
+        {
+            _LaunchLogEvent(message, CSLogLevel.Medium);
+        }
         private void _LaunchLogEvent(string message, CSLogLevel nivel)
         {
             _LaunchLogEvent(message, nivel, "");
@@ -448,7 +452,7 @@ namespace SoldeDor
                 throw (err);
             }
         }
-        private TSyncCloudResultBase _LoadErrorMessage(TSyncCloudResultBase result)
+        private T _LoadErrorMessage<T>(T result) where T : TSyncCloudResultBase
         {
             if (GetErrorMessagesFromService == true && result.ErrorCode > 0)
             {

@@ -1098,7 +1098,7 @@ namespace SoldeDor
         /// </summary>
         private bool _LoginUserAndSetToken()
         {
-            TSyncCloudLibResult R = _LoginUserAndSetTokenComplete();
+            Login_Result R = _LoginUserAndSetTokenComplete();
             return R.ValidLogin;
         }
         #endregion

@@ -12,6 +12,15 @@ namespace ZensaLor.CSEventArgs
         Normal = 3,
         Alto = 4,
         MuyAlto = 5,
-        LoMasAlto = 6
+        LoMasAlto = 6,
+        DebugVerbose = LoMasBajo,
+        Debug = MuyBajo,
+        Extend = Bajo,
+        Info = Normal,
+        Medium = Alto,
+        Error = MuyAlto,
+        error = MuyAlto,
+        LogError = MuyAlto,
+        CS_Error = MuyAlto
     }
 }

@@ -129,7 +129,13 @@ namespace ZensaLor.Classes
         {
             Insert,
             Update,
-            Delete
+            Delete,
+            Insertar = Insert,
+            guardar = Insert,
+            Actualizar = Update,
+            modificar = Update,
+            Eliminar = Delete,
+            eliminar = Delete
         }
 
         public enum DataEncodingEnum
@@ -139,7 +145,11 @@ namespace ZensaLor.Classes
             Ascii,
             UTF32,
             Unicode,
-            Save
+            Save,
+            ISO,
+            ASCII = Ascii,
+            UNICODE = Unicode,
+            UTF8_SIN_COMPRIMIR = UTF8
         }
 
         /// <summary>
@@ -163,7 +173,8 @@ namespace ZensaLor.Classes
             Default,
             OnlyName,
             RelativePath,
-            FullPath
+            FullPath,
+            nada = Default
         }
 
         /// <summary>
@@ -179,7 +190,8 @@ namespace ZensaLor.Classes
             UpdateDownload,
             UpdateDelete,
             DownloadDelete,
-            All
+            All,
+            nada = Default
         }
         
         #endregion

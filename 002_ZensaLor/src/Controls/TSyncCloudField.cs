@@ -28,7 +28,22 @@ namespace ZensaLor.Controls
 			Button = 40,
 			Number = 50,
 			Options = 60,
-			Image = 70
+			Image = 70,
+			email = 12,
+			html = 14,
+			nvarchar = Text,
+			string_with_mask = Text,
+			bit = Bool,
+			checkbox = Bool,
+			date = DateTime,
+			Date = DateOnly,
+			Time = HourOnly,
+			ButtonCell = Button,
+			bigint = Number,
+			numeric_any = Number,
+			Combo = Options,
+			combo = Options,
+			combobox = Options
 
 			#endregion Enum Members
 		}

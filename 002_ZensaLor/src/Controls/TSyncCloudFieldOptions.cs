@@ -20,7 +20,9 @@ namespace ZensaLor.Controls
 			/// SourceType is never initialized, so it starts at its default, Values.
 			/// </summary>
 			Values,
-			Table
+			Table,
+			Constant = Values,
+			FromDorraTroTable = Table
 		}
 
 		#region Internal Definitions

@@ -120,7 +120,11 @@ namespace ZensaLor.Options
             /// 99 keeps "not set" apart from the modes the remote side knows; only those four are
             /// sent.
             /// </summary>
-            UnkNown = 99
+            UnkNown = 99,
+            All = Normal,
+            FieldValue = Minimal,
+            AFFECTED_RECORDS = Extended,
+            ByDefault = UnkNown
         }
 
         /// <summary>

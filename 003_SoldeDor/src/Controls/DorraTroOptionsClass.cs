@@ -5,7 +5,6 @@ using System.Data;
 using System.ComponentModel;
 using System.Reflection;
 using SoldeDor;
-using SoldeDor.Classes;
 using ZensaLor.Options;
 using ZensaLor.Classes;
 using ZensaLor.Controls;
