@@ -3,7 +3,7 @@
 # tests) and runs the tests under Mono; under xvfb-run when it is installed, for the WinForms tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build SyncCloud.sln -c Release -nologo -v q
+dotnet build SyncCloud.sln -c Release -nologo -v q -clp:ErrorsOnly
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 xvfb=""
 if command -v xvfb-run >/dev/null; then xvfb="xvfb-run -a"; fi
