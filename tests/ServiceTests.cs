@@ -210,7 +210,7 @@ namespace SyncCloud.Tests
 			using (var e = new Entorno())
 			{
 				var tablas = e.Cliente.GetAppTables();
-				Assert.Equal(new[] { "Clientes", "Colores" }, tablas.Tablas.Keys);
+				Assert.Equal(new[] { "Clientes", "Documentos", "Colores" }, tablas.Tablas.Keys);
 				var id = tablas.Tablas["Clientes"].First(c => c.Name == "Id");
 				Assert.True(id.PK && id.AutoGenPK && id.NotNull);
 
@@ -219,7 +219,7 @@ namespace SyncCloud.Tests
 				Assert.Equal(ConstantesCS.CSFieldTypeEnum.Varchar, def.Campos[0].GetDBType());
 				Assert.Equal(ConstantesCS.CS_ERR_GET_UNKNOWN, e.Cliente.GetAppTableDef("Nada").ErrorCode);
 
-				Assert.Equal(new[] { "Clientes", "Colores" }, e.Cliente.GetAppTablesOnly().Tablas);
+				Assert.Equal(new[] { "Clientes", "Documentos", "Colores" }, e.Cliente.GetAppTablesOnly().Tablas);
 			}
 		}
 
@@ -233,7 +233,7 @@ namespace SyncCloud.Tests
 				Assert.Equal("Wrong user or password", e.Cliente.GetErrorMessageList("en")[20]);
 
 				string raw = e.Cliente.DorraTroFunction("CS_GetAppTablesOnly", new Dictionary<string, string> { { "AppName", "Demo" }, { "AppVersion", "1" }, { "FunctionOptions", "" } });
-				Assert.Equal("{\"ERR\":0,\"RES\":[\"Clientes\",\"Colores\"]}", raw);
+				Assert.Equal("{\"ERR\":0,\"RES\":[\"Clientes\",\"Documentos\",\"Colores\"]}", raw);
 				Assert.Contains("\"ERR\":" + ConstantesCS.CS_ERR_GET_FUNC_ERROR, e.Cliente.DorraTroFunction("NoExiste", new Dictionary<string, string> { { "AppName", "Demo" } }));
 			}
 		}
