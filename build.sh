@@ -8,7 +8,7 @@ runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 xvfb=""
 if command -v xvfb-run >/dev/null; then xvfb="xvfb-run -a"; fi
 set +e
-$xvfb mono "$runner" tests/bin/Release/net48/SyncCloud.Tests.dll -noshadow | tee /tmp/syncloud-tests.log
+timeout 900 $xvfb mono "$runner" tests/bin/Release/net48/SyncCloud.Tests.dll -noshadow -noappdomain | tee /tmp/syncloud-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 # The summary as "N passed, N failed" for CI.

@@ -21,7 +21,7 @@ namespace SyncCloud.Tests
 			l.Start();
 			int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
 			l.Stop();
-			Servidor = new ServidorSync(puerto, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Datos.json"));
+			Servidor = new ServidorSync(puerto, Path.Combine(Path.GetDirectoryName(typeof(Entorno).Assembly.Location), "Datos.json"));
 			Servidor.Start();
 			Cliente = new TSyncCloud
 			{

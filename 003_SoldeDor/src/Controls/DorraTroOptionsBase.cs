@@ -148,7 +148,7 @@ namespace SoldeDor.Controls
                         // visible.
                         campo_nuevo.Hidden = this.OnlyShowFieldsDeclared;
                         campo_nuevo.TipoCampo = TSyncCloudField.SyncCloudFieldType.string_with_mask;
-                        campo_nuevo.NotNullField = campo_nuevo.Hidden ? false : campo_nuevo.NotNullField;
+                        campo_nuevo.NotNullField = campo_nuevo.Hidden ? false : campo_actual.Value.NotNull;
                         if (campo_actual.Value.PK)
                         {
                             if (campo_actual.Value.AutoGenPK)

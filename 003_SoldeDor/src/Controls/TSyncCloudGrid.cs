@@ -231,6 +231,7 @@ namespace SoldeDor.Controls
 
         public void UpdateData()
         {
+            _UpdateAllData();
         }
         #endregion API
 
@@ -424,16 +425,6 @@ namespace SoldeDor.Controls
 
         private void _EditRow(Dictionary<string, object> valores, int rowindex)
         {
-            List<Dictionary<string, string>> lst = new List<Dictionary<string, string>>();
-            Dictionary<string, string> reg = new Dictionary<string, string>();
-
-            foreach (var kvp in valores)
-            {
-                // A null value in the dictionary throws here before any cell is changed.
-                reg.Add(kvp.Key, kvp.Value.ToString());
-            }
-            lst.Add(reg);
-
             foreach (DataGridViewColumn col in this.Columns)
             {
                 var cpo = col.Tag as TSyncCloudField;
@@ -446,14 +437,14 @@ namespace SoldeDor.Controls
                 }
 
             }
-            this.DorraTroOptions.SendToUpdateData(lst);
-
-            // The change is flagged after the update is sent, through the hidden system column.
+            // The change is flagged through the hidden system column, and the whole row, key
+            // included, is sent as a left row is.
             var i = _ColsIndex.IndexOf(_NAME_FIELD_SYSTEM_MODIFICATED);
             if (i >= 0)
             {
                 Rows[rowindex].Cells[i].Value = true;
             }
+            _UpdateDataOfRow(rowindex, SyncronizeRealTime);
         }
 
         private void _DeleteRow(int rowindex)
@@ -529,9 +520,6 @@ namespace SoldeDor.Controls
             Columns.Clear();
             _ColsIndex = new List<string>();
             _CamposDefinitivos = new Dictionary<string, TSyncCloudField>();
-            // The system field list is emptied here and the constructor is what fills it, so a
-            // reload builds no flag columns and their flags are skipped.
-            _CSGridSystemFields = new List<TSyncCloudField>();
             _NewRowIndex = -1;
             _EditRowIndex = -1;
             _OldEditValue = null;
@@ -1107,24 +1095,103 @@ namespace SoldeDor.Controls
             }
         }
 
+        /// <summary>
+        /// Sends a flagged row through the grid's client: a deleted row is deleted (a new one that
+        /// never reached the server is only dropped), a new row inserted and a modified row
+        /// updated. The flags are cleared once the server has saved it.
+        /// </summary>
         private void _UpdateDataOfRow(int rowindex, bool must_update)
         {
             if(must_update)
             {
-                _GetDataOfRow(rowindex);
+                var fila = _GetDataOfRow(rowindex);
+                var datos = new List<Dictionary<string, string>>() { new Dictionary<string, string>() };
+                foreach (DataGridViewColumn col in Columns)
+                {
+                    // The flag columns and the other custom columns are not fields of the table.
+                    var cpo = col.Tag as TSyncCloudField;
+                    if (!cpo.IsCustomField)
+                    {
+                        datos[0].Add(cpo.NombreCampo, fila[cpo.NombreCampo].ToString());
+                    }
+                }
+
+                bool enviado = true;
+                if (_RowFlag(fila, _NAME_FIELD_SYSTEM_DELETED))
+                {
+                    if (!_RowFlag(fila, _NAME_FIELD_SYSTEM_NEW_ROW))
+                    {
+                        enviado = _CheckSaveResult(this.DorraTroOptions.WSClient.DeleteData(this.DorraTroOptions.TableName, datos), OnCSDeleteDataError);
+                    }
+                }
+                else if (_RowFlag(fila, _NAME_FIELD_SYSTEM_NEW_ROW))
+                {
+                    var res = this.DorraTroOptions.WSClient.InsertData(this.DorraTroOptions.TableName, datos);
+                    enviado = _CheckSaveResult(res, OnCSInsertDataError);
+                    // The key the server gave the new record goes into its column, so later edits
+                    // find it.
+                    var pk = this.DorraTroOptions.GetFieldDefinitions().Where(f => f.Value.PK).Select(f => f.Key).FirstOrDefault();
+                    if (enviado && pk != null && Columns.Contains(pk))
+                    {
+                        Rows[rowindex].Cells[pk].Value = res.Valores[0].ID_Value;
+                    }
+                }
+                else if (_RowFlag(fila, _NAME_FIELD_SYSTEM_MODIFICATED))
+                {
+                    enviado = _SendToUpdateData(datos);
+                }
+
+                if (enviado)
+                {
+                    foreach (var f in _CSGridSystemFields)
+                    {
+                        Rows[rowindex].Cells[f.NombreCampo].Value = false;
+                    }
+                }
             }
+        }
+
+        private static bool _RowFlag(Dictionary<string, object> fila, string flag)
+        {
+            return fila.ContainsKey(flag) && "1".Equals(fila[flag]);
+        }
+
+        /// <summary>
+        /// Reports through the event a send the server did not save, as a whole or in the status
+        /// of its record.
+        /// </summary>
+        private bool _CheckSaveResult(SaveRecords_Result res, OnCSGridErrorEventHandler evento)
+        {
+            var fallo = res.Valores.FirstOrDefault(v => v.Status != ConstantesCS.RES_ERR_OK.ToString());
+            if (res.ErrorCode == 0 && res.Valores.Count > 0 && fallo == null)
+            {
+                return true;
+            }
+            int numero = res.ErrorCode;
+            if (numero == 0 && fallo != null)
+            {
+                int.TryParse(fallo.Status, out numero);
+            }
+            evento.Invoke(this, new CSGridErrorEventArgs(numero, res.ErrorMessage));
+            return false;
         }
 
         private void _UpdateAllData()
         {
-            List<Dictionary<string, string>> datos = new List<Dictionary<string, string>>();
+            for (int i = 0; i < Rows.Count; i++)
+            {
+                if (!Rows[i].IsNewRow)
+                {
+                    _UpdateDataOfRow(i, true);
+                }
+            }
         }
 
-        private void _SendToUpdateData(List<Dictionary<string, string>> datos)
+        private bool _SendToUpdateData(List<Dictionary<string, string>> datos)
         {
 
             var res = this.DorraTroOptions.SendToUpdateData(datos);
-            var errorcode = res.ErrorCode;
+            return _CheckSaveResult(res, OnCSUpdateDataError);
         }
 
         #endregion
