@@ -59,6 +59,8 @@ namespace ADWebIntegration
             //Carga el evento en caso de no poder resolver la ruta de un assembly
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(_CurrentDomain_AssemblyResolveInit);
 
+            _CheckUpdaterUpdates();
+
             string dir_update = _CheckAppUpdates();
             
             if (string.IsNullOrEmpty(dir_update))
@@ -107,7 +109,7 @@ namespace ADWebIntegration
             }
         }
 
-        void _LoadResourceAssemblies()
+        internal static void _LoadResourceAssemblies()
         {
             try
             {
@@ -120,7 +122,7 @@ namespace ADWebIntegration
             }
         }
 
-        Assembly _CurrentDomain_AssemblyResolveInit(object sender, ResolveEventArgs args)
+        internal static Assembly _CurrentDomain_AssemblyResolveInit(object sender, ResolveEventArgs args)
         {
             Assembly assembly_resolved = null;
 
@@ -669,6 +671,7 @@ namespace ADWebIntegration
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            new Admin.Admin_UploadUpdates { Owner = this }.ShowDialog();
         }
     }
 }

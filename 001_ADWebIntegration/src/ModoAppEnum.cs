@@ -8,6 +8,8 @@ namespace ADWebIntegration
     public enum ModoAppEnum
     {
         ConArgumentos,
-        SinArgumentos
+        SinArgumentos,
+        Admin = ConArgumentos,
+        Updater = SinArgumentos
     }
 }

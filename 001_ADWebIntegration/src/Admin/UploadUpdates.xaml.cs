@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -24,8 +25,42 @@ namespace ADWebIntegration.Admin
             InitializeComponent();
         }
         
+        /// <summary>
+        /// "..." picks the file; Upload sends it as an update of the application or of the module,
+        /// through the TSyncCloud of the embedded SoldeDor.
+        /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            if ("...".Equals(((Button)sender).Content))
+            {
+                OpenFileDialog dlg = new OpenFileDialog();
+                if (dlg.ShowDialog(this) == true)
+                    txtFilePath.Text = dlg.FileName;
+                return;
+            }
+
+            try
+            {
+                GlobalFunctions.GetResourceTypeMethod(_TipoCS, "SetUrl").Invoke(_WS, new object[] { txtWSUrl.Text });
+                Type tipoFichero = GlobalFunctions.GetResourceType("CS", "SoldeDor.UpdatesFileTypesEnum");
+                var tipos = new List<Type> { typeof(string), typeof(string), typeof(Version), tipoFichero, typeof(string), typeof(bool), typeof(string), typeof(string), typeof(string) };
+                var valores = new List<object> { txtFilePath.Text, txtAppName.Text, Version.Parse(txtVersion.Text), Enum.ToObject(tipoFichero, cmbFileTpe.SelectedIndex),
+                    txtExtension.Text, chkIsbeta.IsChecked == true, txtUpdateInfo.Text, txtChangeLog.Text, txtDescription.Text };
+                string metodo = "UploadAppUpdate";
+                if (rdIsModule.IsChecked == true)
+                {
+                    metodo = "UploadAppModuleUpdate";
+                    tipos.Insert(2, typeof(string));
+                    valores.Insert(2, txtModuleID.Text);
+                }
+                object resultado = GlobalFunctions.GetResourceTypeMethod(_TipoCS, metodo, tipos.ToArray()).Invoke(_WS, valores.ToArray());
+                int error = GlobalFunctions.GetValueOfResourceTypeValue<int>(resultado, "ErrorCode");
+                MessageBox.Show(this, error == 0 ? "Actualización subida correctamente" : "Error " + error + ": " + GlobalFunctions.GetValueOfResourceTypeValue<string>(resultado, "ErrorMessage"), Title);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void txtFilePath_TextChanged(object sender, TextChangedEventArgs e)
@@ -68,15 +103,25 @@ namespace ADWebIntegration.Admin
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            _LoadResourceAssemblies();
+            AppDomain.CurrentDomain.AssemblyResolve += _CurrentDomain_AssemblyResolveInit;
+            Closed += (s, a) => AppDomain.CurrentDomain.AssemblyResolve -= _CurrentDomain_AssemblyResolveInit;
+
+            _TipoCS = GlobalFunctions.GetResourceType("CS", "SoldeDor.TSyncCloud");
+            _WS = GlobalFunctions.GetResourceTypeInstance(_TipoCS);
+            txtWSUrl.Text = (string)GlobalFunctions.GetResourceTypeMethod(_TipoCS, "GetCurrentURL").Invoke(_WS, new object[0]);
+            txtAppName.Text = Assembly.GetExecutingAssembly().GetName().Name;
+            rdIsMainApp.IsChecked = true;
         }
 
         private void _LoadResourceAssemblies()
         {
+            MainWindow._LoadResourceAssemblies();
         }    
 
         private System.Reflection.Assembly _CurrentDomain_AssemblyResolveInit(object sender, ResolveEventArgs args)
         {
-            return null;
+            return MainWindow._CurrentDomain_AssemblyResolveInit(sender, args);
         }
     }
 }
