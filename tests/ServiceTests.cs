@@ -55,6 +55,7 @@ namespace SyncCloud.Tests
 				Assert.Equal(ConstantesCS.CS_ERR_LOGIN_ERROR, mal.ErrorCode);
 				Assert.Equal("Usuario o contraseña incorrectos", mal.ErrorMessage);
 				Assert.False(e.Cliente.Login());
+				Assert.Equal(ConstantesCS.CS_ERR_INVALID_TOKEN, e.Cliente.GetData("Clientes", "0").ErrorCode);
 			}
 		}
 
