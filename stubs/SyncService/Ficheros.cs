@@ -52,10 +52,11 @@ namespace SyncService
         }
 
         /// <summary>
-        /// Une la parte WSFilePart a la subida WSFileID (la primera parte la abre). Devuelve false
-        /// con un WSFileID desconocido; en la última parte deja el fichero entero en contenido.
+        /// Une la parte WSFilePart a la subida WSFileID (la primera parte la abre). Antes de la
+        /// última parte, o con un WSFileID desconocido, devuelve la respuesta que toca; en la
+        /// última devuelve null y deja el fichero entero en contenido.
         /// </summary>
-        private bool _UnirParte(JObject otros, string base64, ref string fileID, out byte[] contenido)
+        private object _UnirParte(JObject otros, string base64, ref string fileID, out byte[] contenido)
         {
             contenido = null;
             byte[] parte = Convert.FromBase64String(base64);
@@ -66,15 +67,16 @@ namespace SyncService
             }
             else if (!_Subidas.ContainsKey(fileID))
             {
-                return false;
+                return _ResSubida(CS_ERR_SAVE_UNKNOWN, false, "", "", "WSFileID desconocido", null, "", "");
             }
             _Subidas[fileID].Write(parte, 0, parte.Length);
-            if ((int)otros["WSFilePart"] >= (int)otros["WSTotalFileParts"])
+            if ((int)otros["WSFilePart"] < (int)otros["WSTotalFileParts"])
             {
-                contenido = _Subidas[fileID].ToArray();
-                _Subidas.Remove(fileID);
+                return _ResSubida(CS_ERR_OK, false, fileID, "", "", new List<Dictionary<string, string>>(), "", "");
             }
-            return true;
+            contenido = _Subidas[fileID].ToArray();
+            _Subidas.Remove(fileID);
+            return null;
         }
 
         /// <summary>
@@ -149,10 +151,9 @@ namespace SyncService
             JObject otros = JObject.Parse(ll.Par("OtherJSONData"));
             string fileID = (string)otros["WSFileID"];
             byte[] contenido;
-            if (!_UnirParte(otros, ll.Descifrar(ll.Par("FileData")), ref fileID, out contenido))
-                return _ResSubida(CS_ERR_SAVE_UNKNOWN, false, "", "", "WSFileID desconocido", null, "", "");
-            if (contenido == null)
-                return _ResSubida(CS_ERR_OK, false, fileID, "", "", new List<Dictionary<string, string>>(), "", "");
+            object parcial = _UnirParte(otros, ll.Descifrar(ll.Par("FileData")), ref fileID, out contenido);
+            if (parcial != null)
+                return parcial;
 
             var f = new Fichero { Nombre = ll.Par("FileName"), Mime = System.Web.MimeMapping.GetMimeMapping(ll.Par("FileName")), Contenido = contenido, SHA = _SHA(contenido), Campos = campos };
             ficheros[f.Nombre] = f;
@@ -213,10 +214,9 @@ namespace SyncService
                     JObject otros = JObject.Parse(ll.Par("OtherJSONData"));
                     string fileID = (string)otros["WSFileID"];
                     byte[] contenido;
-                    if (!_UnirParte(otros, ll.Par("FileData"), ref fileID, out contenido))
-                        return _ResSubida(CS_ERR_SAVE_UNKNOWN, false, "", "", "WSFileID desconocido", null, "", "");
-                    if (contenido == null)
-                        return _ResSubida(CS_ERR_OK, false, fileID, "", "", new List<Dictionary<string, string>>(), "", "");
+                    object parcial = _UnirParte(otros, ll.Par("FileData"), ref fileID, out contenido);
+                    if (parcial != null)
+                        return parcial;
                     var v = new VersionGuardada
                     {
                         App = ll.AppName, Modulo = modulo, Version = _Version(ll.Par("LocalVersion")), Beta = ll.Par("IsBetaUpdate") == "true",
