@@ -67,12 +67,13 @@ namespace SyncCloud.Tests
 			using (var e = new Entorno())
 			{
 				var r = e.Cliente.UploadFile(new FileInfo(Fichero("contrato.pdf", 10)), "docs", "contrato.pdf", _Datos, false, "Documentos", "FicheroID",
-					ConstantesCS.ModoNombreFichero.nada, "Mime", ConstantesCS.ModoAccionFicheros.nada, "", "");
+					ConstantesCS.ModoNombreFichero.nada, "Mime", ConstantesCS.ModoAccionFicheros.Download, "Acciones", "");
 
 				Assert.Equal(0, r.ErrorCode);
 				Assert.Equal("1", r.RegFileID);
 				Assert.Equal(r.FileID, r.DatosGuardadosEnTabla["FicheroID"]);
 				Assert.Equal("application/pdf", r.DatosGuardadosEnTabla["Mime"]);
+				Assert.Equal("Download", r.DatosGuardadosEnTabla["Acciones"]);
 				Assert.Equal("Contrato", e.Cliente.GetData("Documentos", "0").Valores[0]["Titulo"]);
 			}
 		}
@@ -124,13 +125,18 @@ namespace SyncCloud.Tests
 		}
 
 		[Fact]
-		public void DownloadFile_ShaMismatchAndMissingFile()
+		public void DownloadFile_OverAnOldFile_ShaMismatchAndMissingFile()
 		{
 			using (var e = new Entorno())
 			{
-				e.Cliente.UploadFile(Fichero("a.bin", 100), "docs", _Datos);
+				string ruta = Fichero("a.bin", 100);
+				e.Cliente.UploadFile(ruta, "docs", _Datos);
 				string destino = Fichero("viejo.bin", 300);
 
+				Assert.Equal(0, e.Cliente.DownloadFile(destino, "docs", "a.bin", _Datos).ErrorCode);
+				Assert.Equal(File.ReadAllBytes(ruta), File.ReadAllBytes(destino));
+
+				e.Servidor.Servicio.Ficheros["Demo/docs"]["a.bin"].Contenido = new byte[] { 1, 2, 3 };
 				var r = e.Cliente.DownloadFile(destino, "docs", "a.bin", _Datos);
 				Assert.Equal(-1, r.ErrorCode);
 				Assert.Equal("La suma SHA no coincide entre el fichero descargado y el del servidor", r.ErrorMessage);

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using SoldeDor;
+using SoldeDor.Controls;
 using Xunit;
 using ZensaLor.Classes;
 using ZensaLor.Controls;
@@ -56,6 +57,7 @@ namespace SyncCloud.Tests
 				Assert.Equal("Usuario o contraseña incorrectos", mal.ErrorMessage);
 				Assert.False(e.Cliente.Login());
 				Assert.Equal(ConstantesCS.CS_ERR_INVALID_TOKEN, e.Cliente.GetData("Clientes", "0").ErrorCode);
+				Assert.Equal("El token no es válido", e.Cliente.SaveData("Clientes", new List<Dictionary<string, string>> { Cliente("A", "1") }).ErrorMessage);
 			}
 		}
 
@@ -151,7 +153,9 @@ namespace SyncCloud.Tests
 				Assert.Equal(ConstantesCS.RES_ERR_SQL_ERR.ToString(), r.Valores[0].Status);
 				Assert.Equal(ConstantesCS.RES_ERR_SQL_ERR, r.GlobalResult);
 				Assert.Equal(ConstantesCS.RES_ERR_TABLE_NO_EDXISTS.ToString(), e.Cliente.InsertData("Nada", Cliente("A", "1")).Valores[0].Status);
-				Assert.Equal(ConstantesCS.CS_ERR_GET_UNKNOWN, e.Cliente.GetData("Nada", "0").ErrorCode);
+				var nada = e.Cliente.GetData("Nada", "0");
+				Assert.Equal(ConstantesCS.CS_ERR_GET_UNKNOWN, nada.ErrorCode);
+				Assert.Equal("Error desconocido al obtener los datos", nada.ErrorMessage);
 			}
 		}
 
@@ -197,7 +201,9 @@ namespace SyncCloud.Tests
 			using (var e = new Entorno())
 			{
 				Assert.Equal("oscuro", e.Cliente.GetUserAppConfig().Configuracion["Tema"]);
-				Assert.Equal(ConstantesCS.CS_ERR_CCN_NO_USERAPP_CONFIG, e.Cliente.GetUserAppConfig("luis").ErrorCode);
+				var sinConfig = e.Cliente.GetUserAppConfig("luis");
+				Assert.Equal(ConstantesCS.CS_ERR_CCN_NO_USERAPP_CONFIG, sinConfig.ErrorCode);
+				Assert.Equal("El usuario no tiene configuración para la aplicación", sinConfig.ErrorMessage);
 				Assert.Equal("Ana Pérez", e.Cliente.GetUserData("ana").UserData["NombreCompleto"]);
 				var nadie = e.Cliente.GetUserData("nadie");
 				Assert.Equal(ConstantesCS.CS_ERR_SERVERF_NO_USER_FOUND, nadie.ErrorCode);
@@ -286,6 +292,30 @@ namespace SyncCloud.Tests
 				e.Cliente.ThrowExceptions = true;
 				var ex = Assert.Throws<DorraTroException>(() => e.Cliente.LoginComplete());
 				Assert.Equal(ConstantesCS.CS_ERR_LOGIN_ERROR, ((WSOperationException)ex.Error).CSErrorCode);
+			}
+		}
+
+		[Fact]
+		public void OptionsClass_KeepsItsFieldCache_AndRaisesItsEvents()
+		{
+			using (var e = new Entorno())
+			{
+				var opts = new DorraTroOptionsClass { WSClient = e.Cliente, TableName = "Colores" };
+				opts.GetAllFields(e.Cliente, "Colores", new List<string>());
+				Assert.Equal(new[] { "Codigo", "Nombre" }, opts.GetFieldDefinitions().Keys);
+
+				var eventos = new List<string>();
+				opts.OnDataLoading += (s, a) => eventos.Add("loading");
+				opts.OnDataLoaded += (s, a) => eventos.Add("loaded");
+				opts.OnCSLoadingDataError += (s, a) => eventos.Add("loading error " + a.ErrorNumber);
+				opts.OnCSUpdateDataError += (s, a) => eventos.Add("update error " + a.ErrorNumber);
+				Assert.Equal(3, opts.GetData().Valores.Count);
+				opts.SendToUpdateData(new List<Dictionary<string, string>> { new Dictionary<string, string> { { "Codigo", "AZ" }, { "Nombre", "Añil" } } });
+				opts.SendToUpdateData(new List<Dictionary<string, string>> { new Dictionary<string, string> { { "Codigo", "XX" }, { "Nombre", "Gris" } } });
+				opts.TableName = "Nada";
+				opts.GetData();
+
+				Assert.Equal(new[] { "loading", "loaded", "update error " + ConstantesCS.RES_ERR_OBJ_NO_EXISTS, "loading", "loading error " + ConstantesCS.CS_ERR_GET_UNKNOWN, "loaded" }, eventos);
 			}
 		}
 	}

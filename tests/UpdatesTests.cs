@@ -80,6 +80,10 @@ namespace SyncCloud.Tests
 				Assert.Equal(new Version(2, 0, 0, 0), beta.VersionInfo.GetVersion());
 				Assert.Equal(new Version(1, 1, 0, 0), e.Cliente.GetLastAppModuleVersionInfo("Demo", "Firma", new Version(1, 0, 0, 0), new Version(1, 0), false).VersionInfo.GetVersion());
 				Assert.NotEqual(0, e.Cliente.GetLastAppModuleVersionInfo("Demo", "Firma", new Version(1, 1, 0, 0), new Version(1, 0), false).ErrorCode);
+
+				// A null version is "not installed": the newest one is found.
+				Assert.Equal(new Version(1, 0, 0, 0), e.Cliente.GetLastAppVersionInfo("Demo", null, false).VersionInfo.GetVersion());
+				Assert.Equal(new Version(1, 1, 0, 0), e.Cliente.GetLastAppModuleVersionInfo("Demo", "Firma", null, null, false).VersionInfo.GetVersion());
 			}
 		}
 

@@ -161,8 +161,7 @@ namespace SoldeDor
         }
 
         /// <summary>
-        /// Builds the options object used by the stream upload. The actionsfieldname argument is
-        /// accepted but is not copied into the options here.
+        /// Builds the options object used by the stream upload.
         /// </summary>
         public UploadFileOptionsClass GetUploadParams(string FileConfigID, string filename, Dictionary<string, Object> datos,
             bool docmanager_compatible, string tabla, string campo_tabla,
@@ -182,7 +181,7 @@ namespace SoldeDor
         
             opciones.MimeFieldName = mimeFieldName;
             opciones.ModoAccion = accion;
-            
+            opciones.ActionsFieldName = actionsfieldname;
             opciones.TableVersion = tableversion;
             // Zero means "no packet size given" and takes MaxFileTransferPacket; any non-zero
             // value, including a negative one, is passed through unchanged.
@@ -373,10 +372,8 @@ namespace SoldeDor
         /// </summary>
         public DownloadFile_Result DownloadFile(FileInfo ficheroDestino, string FileConfigID, string filename, Dictionary<string, Object> datos, bool SetDownloadOKAtFinish, long filepacketsize)
         {            
-            // OpenWrite does not truncate an existing file, so if the destination is longer than
-            // the downloaded data, old trailing bytes remain and the SHA check below will fail on
-            // them.
-            FileStream stfichero = ficheroDestino.OpenWrite();
+            // FileMode.Create empties an existing file, so no old trailing bytes are left behind.
+            FileStream stfichero = ficheroDestino.Open(FileMode.Create, FileAccess.Write);
             DownloadFile_Result resultado = DownloadFile(stfichero, FileConfigID, filename, datos, SetDownloadOKAtFinish, filepacketsize);            
             // The write stream must be closed before the file is reopened for hashing, otherwise
             // buffered data may not be on disk and the file may still be locked for reading.

@@ -296,8 +296,7 @@ namespace SoldeDor
 				GRR.GlobalErrMessage = ex.Message;
 			}
 
-
-
+			GRR = _LoadErrorMessage(GRR);
 
 			return GRR;
 		}
@@ -444,6 +443,7 @@ namespace SoldeDor
 				_LaunchRequestErrorEvent(ex);
 			}
 
+			RV = _LoadErrorMessage(RV);
 			return RV;
 		}
 		#endregion

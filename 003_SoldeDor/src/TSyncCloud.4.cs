@@ -1194,6 +1194,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetUserAppConfig: Error General: " + ex.Message, CSEventArgs.CSLogLevel.Error);
                 _LaunchRequestErrorEvent(ex);
             }
+            result = _LoadErrorMessage(result);
             return result;
         }
 

@@ -61,7 +61,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetLastAppVersionInfo: AppName: " + AppName, CSLogLevel.Info);
                 _LaunchLogEvent("GetLastAppVersionInfo: AppVersion: " + AppVersion, CSLogLevel.Info);
                 _LaunchLogEvent("GetLastAppVersionInfo: FunctionOptionsEnc: " + fo, CSLogLevel.Info);
-                Dictionary<string, object> pars = new Dictionary<string, object>() { { "App", App }, { "LocalVersion", LocalVersion.ToString() }, { "GetBetaUpdates", getbetas }, { "OtherJSONData", "" }, { "FunctionOptions", fo } };
+                Dictionary<string, object> pars = new Dictionary<string, object>() { { "App", App }, { "LocalVersion", (LocalVersion ?? new System.Version(0, 0)).ToString() }, { "GetBetaUpdates", getbetas }, { "OtherJSONData", "" }, { "FunctionOptions", fo } };
                 string info = DorraTroFunction("UPD_GetAppLastUpdateInfo", pars);
                 result.ResponseRawMessage = info;
                 _LaunchLogEvent("GetLastAppVersionInfo: Response: " + info, CSLogLevel.Info);
@@ -114,7 +114,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: AppName: " + AppName, CSLogLevel.Info);
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: AppVersion: " + AppVersion, CSLogLevel.Info);
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: FunctionOptionsEnc: " + fo, CSLogLevel.Info);
-                Dictionary<string, object> pars = new Dictionary<string, object>() { { "App", App }, { "Module", Module }, { "LocalModuleVersion", ModuleLocalVersion.ToString() }, { "LocalAppVersion", AppLocalVersion.ToString() }, { "GetBetaUpdates", getbetas }, { "OtherJSONData", "" }, { "FunctionOptions", fo } };
+                Dictionary<string, object> pars = new Dictionary<string, object>() { { "App", App }, { "Module", Module }, { "LocalModuleVersion", (ModuleLocalVersion ?? new System.Version(0, 0)).ToString() }, { "LocalAppVersion", (AppLocalVersion ?? new System.Version(0, 0)).ToString() }, { "GetBetaUpdates", getbetas }, { "OtherJSONData", "" }, { "FunctionOptions", fo } };
                 string info = DorraTroFunction("UPD_GetAppModuleLastUpdateInfo", pars);
                 result.ResponseRawMessage = info;
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: Response: " + info, CSLogLevel.Info);

@@ -144,7 +144,8 @@ namespace SyncService
 
         /// <summary>
         /// Al terminar la subida guarda el fichero y, si las opciones nombran una tabla, un
-        /// registro con los datos, el FileID en FieldName y el tipo MIME en MimeFieldName.
+        /// registro con los datos, el FileID en FieldName, el tipo MIME en MimeFieldName y las
+        /// acciones permitidas (ModoAccion) en ActionsFieldName.
         /// </summary>
         private object _SubirFichero(Llamada ll, Dictionary<string, Fichero> ficheros, Dictionary<string, string> campos)
         {
@@ -167,6 +168,7 @@ namespace SyncService
                 var registro = new Dictionary<string, string>(campos);
                 if ((string)otros["FieldName"] != "") registro[(string)otros["FieldName"]] = fileID;
                 if ((string)otros["MimeFieldName"] != "") registro[(string)otros["MimeFieldName"]] = f.Mime;
+                if (!string.IsNullOrEmpty((string)otros["ActionsFieldName"])) registro[(string)otros["ActionsFieldName"]] = (string)otros["ModoAccion"];
                 int sta = ll.App.Tablas.TryGetValue(tabla, out t) ? _GuardarRegistro(t, registro, "InsertRecords", true, ll.Usuario, out fila) : RES_ERR_TABLE_NO_EDXISTS;
                 if (sta != RES_ERR_OK)
                     return _ResSubida(CS_ERR_SAVE_UNKNOWN, false, fileID, "", "Error " + sta + " al guardar en " + tabla, null, "", "");

@@ -135,8 +135,7 @@ namespace SoldeDor.Controls
             }
             if (!this.OnlyShowFieldsDeclared)
             {
-                // This calls the uncached loader, so every call goes to the server.
-                foreach (System.Collections.Generic.KeyValuePair<string, ZensaLor.Classes.GetAppTables_FieldClass> campo_actual in this._GetFieldDefinitions(WSClient, tablename))
+                foreach (System.Collections.Generic.KeyValuePair<string, ZensaLor.Classes.GetAppTables_FieldClass> campo_actual in this.GetFieldDefinitions(WSClient, tablename))
                 {
                     if (!retorno.ContainsKey(campo_actual.Key))
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Data;
 using System.ComponentModel;
@@ -108,17 +109,24 @@ namespace SoldeDor.Controls
         {
             // These overloads pass the stored client and table to the base operations; both should
             // be set before calling.
-            return GetData(this.WSClient, this.TableName);
+            return GetData(this.OpcionesGetRecords);
         }
 
         public GetRecords_Result GetData(GetRecordsOptions opts)
         {
-            return this.GetData(this.WSClient, this.TableName, opts);
+            return this.GetData(opts, this.LastSyncronizationDatetime);
         }
 
         public GetRecords_Result GetData(GetRecordsOptions opts, string LSD)
         {
-            return this.GetData(this.WSClient, this.TableName, opts, LSD);
+            OnDataLoading.Invoke(this, new EventArgs());
+            GetRecords_Result res = this.GetData(this.WSClient, this.TableName, opts, LSD);
+            if (res.ErrorCode != 0)
+            {
+                OnCSLoadingDataError.Invoke(this, new CSGridErrorEventArgs(res.ErrorCode, res.ErrorMessage));
+            }
+            OnDataLoaded.Invoke(this, new EventArgs());
+            return res;
         }
 
         public Dictionary<string, GetAppTables_FieldClass> GetFieldDefinitions()
@@ -128,7 +136,29 @@ namespace SoldeDor.Controls
 
         public SaveRecords_Result SendToUpdateData(List<Dictionary<string, string>> datos)
         {
-            return this.SendToUpdateData(this.WSClient, this.TableName, datos);
+            SaveRecords_Result res = this.SendToUpdateData(this.WSClient, this.TableName, datos);
+            _CheckSaveResult(this, res, OnCSUpdateDataError);
+            return res;
+        }
+
+        /// <summary>
+        /// Reports through the event a send the server did not save, as a whole or in the status
+        /// of its record.
+        /// </summary>
+        internal static bool _CheckSaveResult(object sender, SaveRecords_Result res, OnCSGridErrorEventHandler evento)
+        {
+            var fallo = res.Valores.FirstOrDefault(v => v.Status != ConstantesCS.RES_ERR_OK.ToString());
+            if (res.ErrorCode == 0 && res.Valores.Count > 0 && fallo == null)
+            {
+                return true;
+            }
+            int numero = res.ErrorCode;
+            if (numero == 0 && fallo != null)
+            {
+                int.TryParse(fallo.Status, out numero);
+            }
+            evento.Invoke(sender, new CSGridErrorEventArgs(numero, res.ErrorMessage));
+            return false;
         }
 
         public ZensaLor.Controls.ShowDataFormResponse ShowDataForm()

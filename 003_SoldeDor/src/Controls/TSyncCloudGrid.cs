@@ -1121,13 +1121,13 @@ namespace SoldeDor.Controls
                 {
                     if (!_RowFlag(fila, _NAME_FIELD_SYSTEM_NEW_ROW))
                     {
-                        enviado = _CheckSaveResult(this.DorraTroOptions.WSClient.DeleteData(this.DorraTroOptions.TableName, datos), OnCSDeleteDataError);
+                        enviado = DorraTroOptionsClass._CheckSaveResult(this, this.DorraTroOptions.WSClient.DeleteData(this.DorraTroOptions.TableName, datos), OnCSDeleteDataError);
                     }
                 }
                 else if (_RowFlag(fila, _NAME_FIELD_SYSTEM_NEW_ROW))
                 {
                     var res = this.DorraTroOptions.WSClient.InsertData(this.DorraTroOptions.TableName, datos);
-                    enviado = _CheckSaveResult(res, OnCSInsertDataError);
+                    enviado = DorraTroOptionsClass._CheckSaveResult(this, res, OnCSInsertDataError);
                     // The key the server gave the new record goes into its column, so later edits
                     // find it.
                     var pk = this.DorraTroOptions.GetFieldDefinitions().Where(f => f.Value.PK).Select(f => f.Key).FirstOrDefault();
@@ -1156,26 +1156,6 @@ namespace SoldeDor.Controls
             return fila.ContainsKey(flag) && "1".Equals(fila[flag]);
         }
 
-        /// <summary>
-        /// Reports through the event a send the server did not save, as a whole or in the status
-        /// of its record.
-        /// </summary>
-        private bool _CheckSaveResult(SaveRecords_Result res, OnCSGridErrorEventHandler evento)
-        {
-            var fallo = res.Valores.FirstOrDefault(v => v.Status != ConstantesCS.RES_ERR_OK.ToString());
-            if (res.ErrorCode == 0 && res.Valores.Count > 0 && fallo == null)
-            {
-                return true;
-            }
-            int numero = res.ErrorCode;
-            if (numero == 0 && fallo != null)
-            {
-                int.TryParse(fallo.Status, out numero);
-            }
-            evento.Invoke(this, new CSGridErrorEventArgs(numero, res.ErrorMessage));
-            return false;
-        }
-
         private void _UpdateAllData()
         {
             for (int i = 0; i < Rows.Count; i++)
@@ -1191,7 +1171,7 @@ namespace SoldeDor.Controls
         {
 
             var res = this.DorraTroOptions.SendToUpdateData(datos);
-            return _CheckSaveResult(res, OnCSUpdateDataError);
+            return DorraTroOptionsClass._CheckSaveResult(this, res, OnCSUpdateDataError);
         }
 
         #endregion
