@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,6 +24,8 @@ namespace SyncCloud.Tests
 			public void Pulsar(int columna, int fila) { OnCellContentClick(new DataGridViewCellEventArgs(columna, fila)); }
 			public void DobleClic(int columna, int fila) { OnCellDoubleClick(new DataGridViewCellEventArgs(columna, fila)); }
 			public void BorradoDelUsuario(int fila) { OnUserDeletingRow(new DataGridViewRowCancelEventArgs(Rows[fila])); }
+			// .NET raises CellDoubleClick for a header (row -1); Mono's OnCellDoubleClick reads the cell first and throws, so the handler is called.
+			public void DobleClicEnCabecera(int columna) { typeof(TSyncCloudGrid).GetMethod("TSyncCloudGrid_CellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { this, new DataGridViewCellEventArgs(columna, -1) }); }
 		}
 
 		private static void EnVentana(Action<Entorno, GridPrueba> prueba, Action<GridPrueba> preparar = null)
@@ -32,11 +36,11 @@ namespace SyncCloud.Tests
 				try
 				{
 					using (var e = new Entorno())
-					using (var frm = new Form())
+					using (var frm = new Form { Text = "Prueba" })
 					{
 						e.Cliente.InsertData("Clientes", new List<Dictionary<string, string>>
 						{
-							new Dictionary<string, string> { { "Nombre", "Eva" }, { "Edad", "30" }, { "Color", "AZ" }, { "Activo", "1" } },
+							new Dictionary<string, string> { { "Nombre", "Eva" }, { "Edad", "30" }, { "Color", "AZ" }, { "Saldo", "3.75" }, { "Activo", "1" } },
 							new Dictionary<string, string> { { "Nombre", "Juan" }, { "Edad", "41" }, { "Color", "RO" }, { "Activo", "0" } }
 						});
 						var grid = new GridPrueba { Dock = DockStyle.Fill };
@@ -177,24 +181,56 @@ namespace SyncCloud.Tests
 			});
 		}
 
+		private static void ColorDeColores(TSyncCloudGrid grid)
+		{
+			var color = new TSyncCloudField { NombreCampo = "Color", TituloCampo = "Color", TipoCampo = TSyncCloudField.SyncCloudFieldType.Combo };
+			color.Opciones.SourceType = TSyncCloudFieldOptions.SourceTypeEnum.FromDorraTroTable;
+			color.Opciones.TableName = "Colores";
+			color.Opciones.KeyFieldName = "Codigo";
+			color.Opciones.TextFieldExpression = "Nombre";
+			grid.DorraTroOptions.Campos.Add(color);
+		}
+
+		private static string ValorDelCombo(Form f, string campo)
+		{
+			return ((OptionValues)((ComboBox)Control(f, "ctrl_" + campo)).SelectedItem).Valor;
+		}
+
 		[Fact]
-		public void FormMode_DoubleClickEditsTheRowAndSendsIt()
+		public void FormMode_DoubleClickEditsTheRowAndSendsIt_KeepingCombosAndDecimals()
 		{
 			EnVentana((e, grid) =>
 			{
 				Cargar(grid);
+				grid.DobleClicEnCabecera(0);
 				AlAbrir("Editar registro", f =>
 				{
 					Assert.Equal("Eva", Control(f, "ctrl_Nombre").Text);
+					Assert.Equal("AZ", ValorDelCombo(f, "Color"));
+					Assert.Equal(3.75m, ((NumericUpDown)Control(f, "ctrl_Saldo")).Value);
 					Control(f, "ctrl_Nombre").Text = "Eva María";
 					Aceptar(f);
 				});
 				grid.DobleClic(0, 0);
 
 				Assert.Equal("Eva María", grid.Rows[0].Cells["Nombre"].Value);
-				Assert.Equal("Eva María", Servidor(e, "1")["Nombre"]);
+				var eva = Servidor(e, "1");
+				Assert.Equal(new[] { "Eva María", "AZ", "3.75" }, new[] { eva["Nombre"], eva["Color"], eva["Saldo"] });
 				Assert.Equal(false, grid.Rows[0].Cells["CSGRID_SYS_FIELD_Mod"].Value);
-			});
+
+				// A culture with a decimal comma; the cells now hold what the last form wrote.
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+				AlAbrir("Editar registro", f =>
+				{
+					Assert.Equal("AZ", ValorDelCombo(f, "Color"));
+					Assert.Equal(3.75m, ((NumericUpDown)Control(f, "ctrl_Saldo")).Value);
+					((NumericUpDown)Control(f, "ctrl_Saldo")).Value = 4.5m;
+					Aceptar(f);
+				});
+				grid.DobleClic(0, 0);
+				eva = Servidor(e, "1");
+				Assert.Equal(new[] { "AZ", "4.5" }, new[] { eva["Color"], eva["Saldo"] });
+			}, ColorDeColores);
 		}
 
 		[Fact]
@@ -269,6 +305,38 @@ namespace SyncCloud.Tests
 		}
 
 		[Fact]
+		public void LeavingARowWithARequiredFieldEmpty_WarnsOnceAndStaysOnIt()
+		{
+			EnVentana((e, grid) =>
+			{
+				grid.ModoEdicion = TSyncCloudGrid.EditModeEnum.Inline;
+				Cargar(grid);
+				int avisos = 0;
+				var t = new System.Windows.Forms.Timer { Interval = 20 };
+				t.Tick += (s, a) =>
+				{
+					foreach (var aviso in Application.OpenForms.Cast<Form>().Where(x => x.Text == "" && x.Visible).ToList())
+					{
+						avisos++;
+						aviso.Close();
+					}
+				};
+				t.Start();
+				grid.CurrentCell = grid.Rows[0].Cells["Nombre"];
+				grid.BeginEdit(true);
+				grid.EditingControl.Text = "";
+				grid.CurrentCell = grid.Rows[1].Cells["Nombre"];
+
+				Assert.True(Esperar(() => grid.CurrentCell.RowIndex == 0));
+				Esperar(() => false, 500);
+				t.Stop();
+				Assert.Equal(1, avisos);
+				Assert.True(grid.CurrentCell.Visible);
+				Assert.Equal("Eva", Servidor(e, "1")["Nombre"]);
+			});
+		}
+
+		[Fact]
 		public void ComboColumnsTakeTheirOptions_AndButtonColumnsRaiseTheirEvent()
 		{
 			EnVentana((e, grid) =>
@@ -295,12 +363,7 @@ namespace SyncCloud.Tests
 				Assert.Equal(1, pulsado.RowIndex);
 			}, grid =>
 			{
-				var color = new TSyncCloudField { NombreCampo = "Color", TituloCampo = "Color", TipoCampo = TSyncCloudField.SyncCloudFieldType.Combo };
-				color.Opciones.SourceType = TSyncCloudFieldOptions.SourceTypeEnum.FromDorraTroTable;
-				color.Opciones.TableName = "Colores";
-				color.Opciones.KeyFieldName = "Codigo";
-				color.Opciones.TextFieldExpression = "Nombre";
-				grid.DorraTroOptions.Campos.Add(color);
+				ColorDeColores(grid);
 				grid.DorraTroOptions.Campos.Add(new TSyncCloudField { NombreCampo = "Ver", TituloCampo = "Ver", IsCustomField = true, CustomExpressionValue = "Ver $F(Nombre)F$", TipoCampo = TSyncCloudField.SyncCloudFieldType.ButtonCell });
 			});
 		}

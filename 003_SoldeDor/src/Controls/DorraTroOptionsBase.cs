@@ -351,10 +351,9 @@ namespace SoldeDor.Controls
                         decimal numval = 0;
                         try
                         {
-                            // A dot is rewritten to a comma before converting, so the parse
-                            // depends on the current culture's decimal separator. Failures leave
-                            // 0.
-                            numval = Convert.ToDecimal(value_default.Replace(".", ","));
+                            // The service writes numbers with a dot, whatever the culture; a
+                            // number written by an earlier edit is taken as it is. Failures leave 0.
+                            numval = Convert.ToDecimal(current_values.ContainsKey(ctrl_field) ? current_values[ctrl_field] : null, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         catch
                         {
@@ -364,14 +363,17 @@ namespace SoldeDor.Controls
                         ((System.Windows.Forms.NumericUpDown)ctrl).Value = numval;
                         break;
                     case ZensaLor.Controls.TSyncCloudField.SyncCloudFieldType.combo:
-                        // Combo items start with no selection, so a required combo fails until the
-                        // user picks one.
+                        // The option whose value is the field's current value starts selected; the
+                        // value is a grid cell's option or the stored value itself. Without one, a
+                        // required combo fails until the user picks one.
                         List<ZensaLor.Controls.OptionValues> comboitems = WSClient.GetComboValuesOfField(AllFields[ctrl_field]);
                         ctrl = new ComboBox();
                         foreach (ZensaLor.Controls.OptionValues item in comboitems)
                         {
                             ((System.Windows.Forms.ComboBox)ctrl).Items.Add(item);
                         }
+                        string combo_value = current_values.ContainsKey(ctrl_field) && current_values[ctrl_field] is OptionValues ? ((OptionValues)current_values[ctrl_field]).Valor : value_default;
+                        ((System.Windows.Forms.ComboBox)ctrl).SelectedItem = comboitems.Find(item => item.Equals(combo_value));
                         break;
                     case ZensaLor.Controls.TSyncCloudField.SyncCloudFieldType.email:
                     case ZensaLor.Controls.TSyncCloudField.SyncCloudFieldType.html:

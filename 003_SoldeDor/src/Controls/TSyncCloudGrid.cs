@@ -405,7 +405,8 @@ namespace SoldeDor.Controls
 
         private void TSyncCloudGrid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (this.ModoEdicion == EditModeEnum.Form)
+            // Header double-clicks have row index -1 and are ignored.
+            if (this.ModoEdicion == EditModeEnum.Form && e.RowIndex >= 0)
             {
                 Dictionary<string, object> row = new Dictionary<string, object>();
                 foreach (DataGridViewColumn col in this.Columns)
@@ -788,8 +789,12 @@ namespace SoldeDor.Controls
         private void _SetRowToEdit(int rowindex)
         {
             MessageBox.Show("La fila no se puede abandonar porque hay campos que hay que rellenar obligatoriamente");
-            // Focus goes back to the first cell of the row that failed the check.
-            this.CurrentCell = this.Rows[rowindex].Cells[0];
+            // Focus goes back to the first visible cell of the row that failed the check, once the
+            // row change under way has ended: the current cell can't change inside RowLeave.
+            this.BeginInvoke((MethodInvoker)delegate
+            {
+                this.CurrentCell = this.Rows[rowindex].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+            });
         }
 
         private void _CreateHeader(Dictionary<string, string> row)
@@ -1112,7 +1117,7 @@ namespace SoldeDor.Controls
                     var cpo = col.Tag as TSyncCloudField;
                     if (!cpo.IsCustomField)
                     {
-                        datos[0].Add(cpo.NombreCampo, fila[cpo.NombreCampo].ToString());
+                        datos[0].Add(cpo.NombreCampo, Convert.ToString(fila[cpo.NombreCampo], System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
 
