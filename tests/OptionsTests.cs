@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
 using SoldeDor;
@@ -33,16 +34,14 @@ namespace SyncCloud.Tests
 		}
 
 		[Fact]
-		public void GetDictionary_WithoutFiltersSendsOnlyJoinMode_AndDeletedFilterNeedsAFilter()
+		public void GetDictionary_WithoutFiltersSendsOnlyJoinMode_AndTheDeletedFilterOnlyWhenAsked()
 		{
-			var opts = new GetRecordsOptions();
-			opts.SetShowNoDeletedFilter();
+			var opts = new GetRecordsOptions { ShowDeletedRows = true };
 			Assert.Equal("{\"mu\":\"OR\"}", JsonConvert.SerializeObject(opts.GetDictionary()));
 
-			opts.AddAndFiltersToFilter("g", new List<FilterDetails> { new FilterDetails("Nombre", "x", FilterOperator.Like) });
+			opts.SetShowNoDeletedFilter();
 			var f = (List<Dictionary<string, object>>)opts.GetDictionary()["f"];
-			Assert.Equal(2, f.Count);
-			Assert.Equal("{\"tipo\":\"and\",\"FiltroAND\":[{\"f\":\"Deleted\",\"o\":\"<>\",\"v\":\"1\"}]}", JsonConvert.SerializeObject(f[1]));
+			Assert.Equal("{\"tipo\":\"and\",\"FiltroAND\":[{\"f\":\"Deleted\",\"o\":\"<>\",\"v\":\"1\"}]}", JsonConvert.SerializeObject(f.Single()));
 		}
 
 		[Fact]

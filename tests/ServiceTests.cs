@@ -140,6 +140,12 @@ namespace SyncCloud.Tests
 
 				Assert.Equal(ConstantesCS.RES_ERR_OK.ToString(), e.Cliente.DeleteData("Clientes", new Dictionary<string, string> { { "Id", "1" } }).Valores[0].Status);
 				Assert.Equal("1", e.Cliente.GetData("Clientes", "0").Valores[0]["Deleted"]);
+				var sinBorrados = new GetRecordsOptions();
+				sinBorrados.SetShowNoDeletedFilter();
+				Assert.Empty(e.Cliente.GetData("Clientes", "0", sinBorrados).Valores);
+				var conBorrados = new GetRecordsOptions { ShowDeletedRows = true };
+				conBorrados.AddAndFiltersToFilter("g", new List<FilterDetails> { new FilterDetails("Nombre", "Eva") });
+				Assert.Single(e.Cliente.GetData("Clientes", "0", conBorrados).Valores);
 				Assert.Equal(ConstantesCS.RES_ERR_OBJ_NO_EXISTS.ToString(), e.Cliente.DeleteData("Clientes", new Dictionary<string, string> { { "Id", "1" } }).Valores[0].Status);
 			}
 		}

@@ -17,7 +17,7 @@ namespace ZensaLor.Options
     [Serializable()]
     public class GetRecordsOptions : ISerializable, ICloneable
     {
-        bool _ShowDeletedRows = false;
+        bool _ShowDeletedRows = true;
         ReplaceFilterStringDelegate _ReplaceStringInFilterDelegate = null;
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -182,9 +182,9 @@ namespace ZensaLor.Options
         /// </summary>
         public void SetShowNoDeletedFilter()
         {
-            // This only sets ShowDeletedRows to true. The extra filter on "Deleted" is added later
-            // in GetDictionary, and only when at least one filter exists.
-            ShowDeletedRows = true;
+            // This only sets ShowDeletedRows to false. The extra filter on "Deleted" is added later
+            // in GetDictionary.
+            ShowDeletedRows = false;
         }
 
         /// <summary>
@@ -294,13 +294,12 @@ namespace ZensaLor.Options
         {
             Dictionary<string, object> retorno = new Dictionary<string, object>();
 
-            // With no filters at all, the deleted-rows filter is never added and no "f" key is
-            // sent.
-            if (_Filtros.Count > 0)
+            // With no filters at all and deleted rows shown, no "f" key is sent.
+            if (_Filtros.Count > 0 || !ShowDeletedRows)
             {
                 // Mutates this object. Every call appends another "Deleted" condition to the
                 // "CSLibDeleted" group, so calling GetDictionary twice sends the condition twice.
-                if (ShowDeletedRows)
+                if (!ShowDeletedRows)
                 {
                     FilterDetails filtro = new FilterDetails();
                     filtro.FieldName = "Deleted";
