@@ -161,6 +161,8 @@ namespace SyncCloud.Tests
 				Assert.Equal(0, e.Cliente.DeleteFile("docs", "a.bin", new Dictionary<string, object>()).ErrorCode);
 				Assert.False(e.Cliente.FileExists("docs", "a.bin", new Dictionary<string, object>()).Existe);
 				Assert.Equal(ConstantesCS.CS_ERR_GET_UNKNOWN, e.Cliente.DeleteFile("docs", "a.bin", new Dictionary<string, object>()).ErrorCode);
+				e.Cliente.ThrowExceptions = true;
+				Assert.Equal(ConstantesCS.CS_ERR_GET_UNKNOWN, Assert.Throws<WSOperationException>(() => e.Cliente.DeleteFile("docs", "a.bin", new Dictionary<string, object>())).CSErrorCode);
 			}
 		}
 	}

@@ -214,6 +214,8 @@ namespace SyncCloud.Tests
 				var nadie = e.Cliente.GetUserData("nadie");
 				Assert.Equal(ConstantesCS.CS_ERR_SERVERF_NO_USER_FOUND, nadie.ErrorCode);
 				Assert.Equal("No se encuentra el usuario", nadie.ErrorMessage);
+				e.Cliente.ThrowExceptions = true;
+				Assert.Equal(ConstantesCS.CS_ERR_SERVERF_NO_USER_FOUND, Assert.Throws<WSOperationException>(() => e.Cliente.GetUserData("nadie")).CSErrorCode);
 			}
 		}
 

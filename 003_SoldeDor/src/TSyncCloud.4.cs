@@ -149,10 +149,9 @@ namespace SoldeDor
                 try
                 {
                     resultado.ResponseRawMessage = responsetextdec;
-                    // Any exception raised inside this inner try, including one thrown from
-                    // _CheckAndLaunchGeneralException below, lands in the inner catch. That catch
-                    // sets ErrorCode to -1, so the outer WSOperationException handler only sees
-                    // exceptions raised before this point.
+                    // Any other exception raised inside this inner try lands in the inner catch,
+                    // which sets ErrorCode to -1. The WSOperationException thrown by
+                    // _CheckAndLaunchGeneralException below goes on to the outer handler.
                     Responses.Resp_DeleteFile_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_DeleteFile_Normal>(responsetextdec);
                     // ERR 0 means success. Any other value is stored in the result and reported as
                     // a WSOperationException carrying that code.
@@ -168,7 +167,7 @@ namespace SoldeDor
                         _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", Convert.ToInt32(respstructure.ERR)));
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is WSOperationException))
                 {
                     resultado.ErrorCode = -1;
                     resultado.ErrorMessage = "Error: " + ex.Message;
@@ -322,10 +321,9 @@ namespace SoldeDor
                 try
                 {
                     resultado.ResponseRawMessage = responsetextdec;
-                    // Any exception raised inside this inner try, including one thrown from
-                    // _CheckAndLaunchGeneralException below, lands in the inner catch. That catch
-                    // sets ErrorCode to -1, so the outer WSOperationException handler only sees
-                    // exceptions raised before this point.
+                    // Any other exception raised inside this inner try lands in the inner catch,
+                    // which sets ErrorCode to -1. The WSOperationException thrown by
+                    // _CheckAndLaunchGeneralException below goes on to the outer handler.
                     Responses.Resp_FileExists_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_FileExists_Normal>(responsetextdec);
                     if (respstructure.ERR == 0)
                     {
@@ -341,7 +339,7 @@ namespace SoldeDor
                         _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", Convert.ToInt32(respstructure.ERR)));
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is WSOperationException))
                 {
                     resultado.ErrorCode = -1;
                     resultado.ErrorMessage = "Error: " + ex.Message;
@@ -508,7 +506,7 @@ namespace SoldeDor
                             break;
                         }
                     }
-                    catch (Exception exc)
+                    catch (Exception exc) when (!(exc is WSOperationException))
                     {
                         res.ErrorCode = -1;
                         res.ErrorMessage = "Error: " + exc.Message;
@@ -611,7 +609,7 @@ namespace SoldeDor
                             break;
                         }
                     }
-                    catch (Exception exc)
+                    catch (Exception exc) when (!(exc is WSOperationException))
                     {
                         res.ErrorCode = -1;
                         res.ErrorMessage = "Error: " + exc.Message;
@@ -682,7 +680,7 @@ namespace SoldeDor
                         _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", respstructure.ERR));
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is WSOperationException))
                 {
                     resultado.ErrorCode = -1;
                     resultado.ErrorMessage = "Error: " + ex.Message;
@@ -1243,12 +1241,11 @@ namespace SoldeDor
                     resultado.ErrorCode = respstructure.ERR;
 
                     _LaunchLogEvent("GetAppTables: Error: " + respstructure.ERR, CSEventArgs.CSLogLevel.Error);
-                    // This exception, if thrown, is caught by the catch below, which overwrites
-                    // ErrorCode with -1.
+                    // This exception, if thrown, passes the catch below and reaches the caller.
                     _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", Convert.ToInt32(respstructure.ERR)));
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WSOperationException))
             {
                 // Any parse failure, including a null RES on success, ends here with ErrorCode -1.
                 resultado.ErrorCode = -1;

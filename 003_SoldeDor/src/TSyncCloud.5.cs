@@ -62,12 +62,12 @@ namespace SoldeDor
 
                     _LaunchLogEvent("GetAppTableDef: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
                     // Logs first, then hands the error to the general exception handler; if that
-                    // throws, the catch below turns it into code -1.
+                    // throws, the exception passes the catch below and reaches the caller.
                     _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener datos", Convert.ToInt32(r.ERR)));
                 }
 
             }
-            catch (Exception exc)
+            catch (Exception exc) when (!(exc is CSClasses.WSOperationException))
             {
                 res.ErrorCode = -1;
                 res.ErrorMessage = "Error: " + exc.Message;
@@ -120,7 +120,7 @@ namespace SoldeDor
                 }
 
             }
-            catch (Exception exc)
+            catch (Exception exc) when (!(exc is CSClasses.WSOperationException))
             {
                 res.ErrorCode = -1;
                 res.ErrorMessage = "Error: " + exc.Message;
@@ -258,7 +258,7 @@ namespace SoldeDor
                         }
 
                     }
-                    catch (Exception exc)
+                    catch (Exception exc) when (!(exc is CSClasses.WSOperationException))
                     {
                         res.ErrorCode = -1;
                         res.ErrorMessage = "Error: " + exc.Message;
@@ -406,7 +406,7 @@ namespace SoldeDor
 
 
                     }
-                    catch (Exception exc)
+                    catch (Exception exc) when (!(exc is CSClasses.WSOperationException))
                     {
                         res.ErrorCode = -1;
                         res.ErrorMessage = "Error: " + exc.Message;

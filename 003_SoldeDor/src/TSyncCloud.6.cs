@@ -186,7 +186,7 @@ namespace SoldeDor
                     _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", Convert.ToInt32(res.ERR)));
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WSOperationException))
             {
                 result.ErrorCode = -1;
                 result.ErrorMessage = "Error: " + ex.Message;
