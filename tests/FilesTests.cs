@@ -84,11 +84,19 @@ namespace SyncCloud.Tests
 			using (var e = new Entorno())
 			{
 				string ruta = Fichero("a.bin", 100);
-				e.Cliente.OnCSFileUploadFinish += (s, a) => { File.Move(ruta, ruta + ".subido"); File.WriteAllText(ruta, "otro"); };
+				string borrado = Fichero("b.bin", 100);
+				e.Cliente.OnCSFileUploadFinish += (s, a) =>
+				{
+					if (a.FileName == "b.bin") { File.Delete(borrado); return; }
+					File.Move(ruta, ruta + ".subido");
+					File.WriteAllText(ruta, "otro");
+				};
 
 				var r = e.Cliente.UploadFile(ruta, "docs", _Datos);
 				Assert.Equal(-1, r.ErrorCode);
 				Assert.Equal("La suma SHA del fichero no coincide con la que ha devuelto el servidor", r.ErrorMessage);
+				// The file can't be read again for its SHA.
+				Assert.Equal(-1, e.Cliente.UploadFile(borrado, "docs", _Datos).ErrorCode);
 
 				Assert.Equal("El fichero especificado no existe", e.Cliente.UploadFile(Path.Combine(_Dir, "no.bin"), "docs", _Datos).ErrorMessage);
 			}

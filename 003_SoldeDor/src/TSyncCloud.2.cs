@@ -98,7 +98,7 @@ namespace SoldeDor
                 // The stream is opened here and handed to the stream overload; the SHA check below
                 // opens the file a second time with OpenRead, so it reads from the start of the
                 // file rather than from wherever the upload left this stream's position.
-                FileStream stfichero = new FileStream(fichero.FullName, FileMode.Open);
+                FileStream stfichero = new FileStream(fichero.FullName, FileMode.Open, FileAccess.Read);
 
                 resultado = UploadFile(stfichero, opciones);
                 try
@@ -145,6 +145,7 @@ namespace SoldeDor
                 }
                 catch (Exception ex)
                 {
+                    resultado.ErrorCode = -1;
                     resultado.ErrorMessage = "Error general: " + ex.Message;
                     _LaunchLogEvent("UploadFile: Error General: " + ex.Message, CSEventArgs.CSLogLevel.error);
                     _LaunchRequestErrorEvent(ex);

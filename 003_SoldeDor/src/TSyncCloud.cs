@@ -536,7 +536,7 @@ namespace SoldeDor {
             // For a missing file, only ErrorMessage is set. ErrorCode keeps the default of a new
             // result.
             if (fichero.Exists) {
-                FileStream f = new FileStream(fichero.FullName, FileMode.Open);
+                FileStream f = new FileStream(fichero.FullName, FileMode.Open, FileAccess.Read);
                 // The upload itself is done by the Stream overload.
                 resultado = UploadFile(f, FileConfigID, filename, datos, docmanager_compatible, tabla, campo_tabla, modo, mimeFieldName, accion, actionsfieldname, tableversion);
                 try {
@@ -565,6 +565,7 @@ namespace SoldeDor {
                     resultado.ErrorMessage = "Error: " + x.Message;
                     _CheckAndLaunchGeneralException(x);
                 } catch (Exception x) {
+                    resultado.ErrorCode = -1;
                     resultado.ErrorMessage = "Error general: " + x.Message;
                     _LaunchLogEvent("UploadFile: Error General: " + x.Message, CSLogLevel.LogError);
                     _LaunchRequestErrorEvent(x);

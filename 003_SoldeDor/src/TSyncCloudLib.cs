@@ -196,7 +196,7 @@ namespace SoldeDor
                 // The stream is opened for the upload only and closed before the hash is taken, so
                 // the SHA read below opens the file again from its first byte rather than from
                 // wherever the upload left the position.
-                FileStream ms = new FileStream(fichero.FullName, FileMode.Open);
+                FileStream ms = new FileStream(fichero.FullName, FileMode.Open, FileAccess.Read);
                 R = UploadAppModuleUpdate(ms, AppID, ModuleID, version, filetype, FileExtension, isbetupdate, updateinfo, changelog, description, tag);
                 ms.Close();
                 // The try covers only the local hash step. Errors raised by the upload call itself
@@ -240,6 +240,7 @@ namespace SoldeDor
                 }
                 catch (Exception ex)
                 {
+                    R.ErrorCode = -1;
                     R.ErrorMessage = "Error general: " + ex.Message;
                     _LaunchLogEvent("UploadAppModuleUpdate: Error General: " + ex.Message, CSLogLevel.CS_Error);
                     _LaunchRequestErrorEvent(ex); 
