@@ -78,6 +78,10 @@ namespace SyncCloud.Tests
 				Assert.Equal(new[] { "Eva", "Juan" }, g.Valores.Select(v => v["Nombre"]));
 				Assert.Equal("ana", g.Valores[0]["CreationUserName"]);
 				Assert.Equal(2, g.CantidadDeRegistrosTotales);
+
+				e.Cliente.DataToSaveIsInBase64Format = true;
+				e.Cliente.SaveData("Clientes", Cliente("Ñandú Ωμέγα", "5"));
+				Assert.Equal("Ñandú Ωμέγα", e.Cliente.GetData("Clientes", "0").Valores[2]["Nombre"]);
 			}
 		}
 

@@ -344,7 +344,7 @@ namespace SoldeDor
 			// Base64 wrapping happens before encryption, and the same flag is passed in the
 			// function options so the server knows to decode it.
 			if (DataToSaveIsInBase64Format)
-				Datos = Convert.ToBase64String(Encoding.Default.GetBytes(Datos));
+				Datos = Convert.ToBase64String(Encoding.UTF8.GetBytes(Datos));
 
 			ZensaLor.Options.FunctionOptions FO = new ZensaLor.Options.FunctionOptions(ZensaLor.Options.FunctionOptions.ReturnModeEnum.AFFECTED_RECORDS, ZensaLor.Options.FunctionOptions.ReturnFormatEnum.JSON, DataToSaveIsInBase64Format);
 			FunctionOptions = Newtonsoft.Json.JsonConvert.SerializeObject(FO.GetStringOptions());

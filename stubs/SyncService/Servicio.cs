@@ -264,7 +264,7 @@ namespace SyncService
             string datos = ll.Descifrar(ll.Par("Data"));
             var fo = JsonConvert.DeserializeObject<Dictionary<string, string>>(ll.Par("FunctionOptions") == "" ? "{}" : ll.Par("FunctionOptions"));
             if (fo.ContainsKey("b64") && fo["b64"] == "1")
-                datos = Encoding.Default.GetString(Convert.FromBase64String(datos));
+                datos = Encoding.UTF8.GetString(Convert.FromBase64String(datos));
             bool modificar;
             bool.TryParse(ll.Par("ModifyIfExists"), out modificar);
 
