@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
 using SoldeDor;
 using SoldeDor.Controls;
+using SoldeDor.CS_WS;
 using Xunit;
 using ZensaLor.Classes;
 using ZensaLor.Controls;
@@ -16,6 +20,24 @@ namespace SyncCloud.Tests
 {
 	public class ServiceTests
 	{
+		/// <summary>
+		/// Puts the library's SOAP extension on a proxy's GetWSVersion.
+		/// </summary>
+		private class TrazaAttribute : SoapExtensionAttribute
+		{
+			public override Type ExtensionType => typeof(TSyncCloud).Assembly.GetType("SoldeDor.VRSSoapTraceExtension");
+			public override int Priority { get; set; }
+		}
+
+		[WebServiceBinding(Name = "DorraTroWebServiceBinding", Namespace = DorraTroWebService.NS)]
+		private class ProxyConTraza : SoapHttpClientProtocol
+		{
+			[Traza]
+			[SoapRpcMethod(DorraTroWebService.NS + "#GetWSVersion", RequestNamespace = DorraTroWebService.NS, ResponseNamespace = DorraTroWebService.NS)]
+			[return: SoapElement("return")]
+			public string GetWSVersion() { return (string)Invoke("GetWSVersion", new object[0])[0]; }
+		}
+
 		private static Dictionary<string, string> Cliente(string nombre, string edad)
 		{
 			return new Dictionary<string, string> { { "Nombre", nombre }, { "Edad", edad } };
@@ -29,6 +51,7 @@ namespace SyncCloud.Tests
 				Assert.Equal(TSyncCloud.GetDefaultWSURL(), new TSyncCloud().GetCurrentURL());
 				Assert.Equal(e.Servidor.Url, e.Cliente.GetCurrentURL());
 				Assert.Equal("1.0.0-standin", e.Cliente.GetWSVersion());
+				Assert.Equal("1.0.0-standin", new ProxyConTraza { Url = e.Servidor.Url }.GetWSVersion());
 
 				e.Cliente.Test();
 				var reloj = Stopwatch.StartNew();

@@ -522,8 +522,14 @@ namespace SoldeDor
                 case System.Web.Services.Protocols.SoapMessageStage.BeforeSerialize:
                     break;
                 case System.Web.Services.Protocols.SoapMessageStage.AfterSerialize:
+                    // The request written to the buffer goes on to the network stream.
+                    newStream.Position = 0;
+                    newStream.CopyTo(oldStream);
                     break;
                 case System.Web.Services.Protocols.SoapMessageStage.BeforeDeserialize:
+                    // The response is copied into the buffer, which the client then reads.
+                    oldStream.CopyTo(newStream);
+                    newStream.Position = 0;
                     break;
                 case System.Web.Services.Protocols.SoapMessageStage.AfterDeserialize:
                     break;
