@@ -329,10 +329,19 @@ namespace SyncCloud.Tests
 
 				Assert.True(Esperar(() => grid.CurrentCell.RowIndex == 0));
 				Esperar(() => false, 500);
-				t.Stop();
 				Assert.Equal(1, avisos);
 				Assert.True(grid.CurrentCell.Visible);
 				Assert.Equal("Eva", Servidor(e, "1")["Nombre"]);
+
+				// A new row: the hidden CreationUserName, required by the table, is the server's to fill.
+				grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells["Nombre"];
+				grid.BeginEdit(true);
+				grid.EditingControl.Text = "Luz";
+				grid.CurrentCell = grid.Rows[1].Cells["Nombre"];
+				Esperar(() => false, 500);
+				t.Stop();
+				Assert.Equal(1, avisos);
+				Assert.Equal("Luz", Servidor(e, "3")["Nombre"]);
 			});
 		}
 

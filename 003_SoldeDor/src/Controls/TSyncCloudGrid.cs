@@ -866,7 +866,8 @@ namespace SoldeDor.Controls
                         }
                         else
                         {
-                            cpo.NotNullField = dic_fields[kvp.Key].NotNull;
+                            // A hidden column can't be filled in by the user, so it is never required.
+                            cpo.NotNullField = (!cpo.Hidden) && dic_fields[kvp.Key].NotNull;
                         }
 
                         switch (dic_fields[kvp.Key].Type.ToLower().Trim())
