@@ -164,6 +164,13 @@ namespace SyncCloud.Tests
 				grid.DorraTroOptions.TableName = "Nada";
 				Cargar(grid);
 				Assert.Equal(ConstantesCS.CS_ERR_GET_UNKNOWN, errores.Single().ErrorNumber);
+
+				// A field declared twice can't make its columns.
+				grid.DorraTroOptions.TableName = "Colores";
+				grid.DorraTroOptions.Campos.Add(new TSyncCloudField { NombreCampo = "Nombre" });
+				grid.DorraTroOptions.Campos.Add(new TSyncCloudField { NombreCampo = "Nombre" });
+				Cargar(grid);
+				Assert.Equal(-1, errores[1].ErrorNumber);
 			});
 		}
 

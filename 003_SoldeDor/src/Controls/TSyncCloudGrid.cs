@@ -621,9 +621,9 @@ namespace SoldeDor.Controls
                     }
                     Application.DoEvents();
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    this.OnCSLoadingDataError.Invoke(this, new CSGridErrorEventArgs(-1, ex.Message));
                 }
 
                 // The reload timer is restarted whether or not the load failed, so polling keeps
