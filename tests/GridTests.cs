@@ -184,7 +184,13 @@ namespace SyncCloud.Tests
 				e.Cliente.InsertData("Clientes", new Dictionary<string, string> { { "Nombre", "Luz" } });
 				Assert.True(Esperar(() => grid.Rows.Count == 3));
 				Assert.Equal("Luz", grid.Rows[2].Cells["Nombre"].Value);
-				grid.AutoReloadGridDataSeconds = -1;
+
+				// A disposed grid asks the server no more.
+				int consultas = 0;
+				grid.DorraTroOptions.OnDataLoading += (s, a) => consultas++;
+				grid.Dispose();
+				Esperar(() => false, 2500);
+				Assert.Equal(0, consultas);
 			});
 		}
 

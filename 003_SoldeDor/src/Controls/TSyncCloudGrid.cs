@@ -268,6 +268,18 @@ namespace SoldeDor.Controls
             }
         }
 
+        /// <summary>
+        /// The reload timer goes with the grid, so a closed form stops asking the server.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _StopTimer();
+            }
+            base.Dispose(disposing);
+        }
+
         private string _LastSyncDateTime = "";
 
         private void _tmr_reload_Tick(object sender, EventArgs e)
