@@ -175,6 +175,23 @@ namespace SyncCloud.Tests
 		}
 
 		[Fact]
+		public void BinarySerialization_KeepsTheGridSettings()
+		{
+			EnVentana((e, grid) =>
+			{
+				grid.DorraTroOptions.OnlyShowFieldsDeclared = true;
+				var original = new TSyncCloudGrid { ModoEdicion = TSyncCloudGrid.EditModeEnum.Inline, SyncronizeRealTime = false, DorraTroOptions = grid.DorraTroOptions };
+
+				var copia = (TSyncCloudGrid)OptionsTests.RoundTrip(original);
+
+				Assert.Equal(TSyncCloudGrid.EditModeEnum.Inline, copia.ModoEdicion);
+				Assert.False(copia.SyncronizeRealTime);
+				Assert.Equal("Clientes", copia.DorraTroOptions.TableName);
+				Assert.True(copia.DorraTroOptions.OnlyShowFieldsDeclared);
+			});
+		}
+
+		[Fact]
 		public void AutoReload_LoadsNewerServerRecords()
 		{
 			EnVentana((e, grid) =>

@@ -109,7 +109,7 @@ namespace SyncCloud.Tests
 			Assert.Equal(TSyncCloudFieldOptions.SourceTypeEnum.Table, campo2.Opciones.SourceType);
 		}
 
-		private static object RoundTrip(object o)
+		internal static object RoundTrip(object o)
 		{
 			var bf = new BinaryFormatter();
 			using (var ms = new MemoryStream())

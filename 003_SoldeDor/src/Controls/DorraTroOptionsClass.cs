@@ -12,6 +12,7 @@ using ZensaLor.Controls;
 
 namespace SoldeDor.Controls
 {
+    [Serializable]
     public class DorraTroOptionsClass: DorraTroOptionsBase, ISerializable, ICloneable
     {
         private string _TableName = "";
@@ -75,10 +76,11 @@ namespace SoldeDor.Controls
         {
             if (info == null) throw new ArgumentNullException("info");
             // The property set written here must match what the constructor reads, including
-            // properties inherited from the base class.
+            // properties inherited from the base class. The client is a live connection and is
+            // written empty.
             foreach (var pi in this.GetType().GetProperties(BindingFlags.Public|BindingFlags.Instance|BindingFlags.FlattenHierarchy))
             {
-                info.AddValue(pi.Name, pi.GetValue(this, null));
+                info.AddValue(pi.Name, pi.Name == nameof(WSClient) ? null : pi.GetValue(this, null));
             }
         }
 

@@ -160,8 +160,8 @@ namespace SoldeDor.Controls
         }
 
         /// <summary>
-        /// Each public property is restored by name from the stream, matching what GetObjectData
-        /// writes.
+        /// Each public property that the grid declares and lets be set is restored by name from
+        /// the stream, matching what GetObjectData writes.
         /// </summary>
         protected TSyncCloudGrid(SerializationInfo info, StreamingContext context) : this()
         {
@@ -169,9 +169,10 @@ namespace SoldeDor.Controls
             if (info == null)
                 throw new System.ArgumentNullException("info");
 
-            foreach (PropertyInfo p in this.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+            foreach (PropertyInfo p in typeof(TSyncCloudGrid).GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
             {
-                p.SetValue(this, info.GetValue(p.Name, p.PropertyType), null);
+                if (p.GetSetMethod() != null)
+                    p.SetValue(this, info.GetValue(p.Name, p.PropertyType), null);
             }
 
         }
@@ -1200,9 +1201,9 @@ namespace SoldeDor.Controls
             if (info == null)
                 throw new System.ArgumentNullException("info");
 
-            // Every public property, inherited ones included, is written by name, so each value
-            // must be serializable.
-            foreach (PropertyInfo p in this.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy))
+            // The public properties that the grid declares are written by name; those of
+            // DataGridView are the control's own state and are left out.
+            foreach (PropertyInfo p in typeof(TSyncCloudGrid).GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
             {
                 info.AddValue(p.Name, p.GetValue(this, null));
             }
