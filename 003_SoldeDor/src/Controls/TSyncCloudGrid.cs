@@ -925,7 +925,7 @@ namespace SoldeDor.Controls
 
             // Columns are added in _ColsIndex order, and _AddRow relies on the same order to place
             // each value.
-            foreach (var cno in _ColsIndex)
+            foreach (var cno in _ColsIndex.ToList())
             {
                 _AddCol(_CamposDefinitivos[cno]);
             }
@@ -934,8 +934,8 @@ namespace SoldeDor.Controls
 
         private void _AddCol(TSyncCloudField campo)
         {
-            // A column that fails to build is skipped, which shifts later columns against
-            // _ColsIndex positions.
+            // A column that fails to build is skipped and taken out of _ColsIndex, so later columns
+            // keep their positions.
             try
             {
                 DataGridViewColumn cNueva = new DataGridViewColumn(new DataGridViewTextBoxCell());// //create a instance DataGridViewColumn
@@ -992,7 +992,7 @@ namespace SoldeDor.Controls
             }
             catch
             {
-
+                _ColsIndex.Remove(campo.NombreCampo);
             }
         }
 
