@@ -234,11 +234,13 @@ namespace SoldeDor
         /// </summary>
         private void _StartSyncSubProcess()
         {
+            _TimerSincronizar?.Dispose();
             _TimerSincronizar = new System.Threading.Timer(_TimerSincronizarCallback, this, 0, Timeout.Infinite);
         }
         private void _TimerSincronizarCallback(object parametro)
         {
             SyncBetweenLocalAndCloud();
+            _TimerStartSincro?.Dispose();
             _TimerStartSincro = new System.Threading.Timer(_TimerStartSyncroTimerCallback, null, AutoSyncSeconds * 1000, Timeout.Infinite);
         }
         private void _TimerStartSyncroTimerCallback(object parametro)
