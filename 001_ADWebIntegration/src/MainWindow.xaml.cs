@@ -168,6 +168,10 @@ namespace ADWebIntegration
                 {
                     ruta_update = path_temp;
                 }
+                else
+                {
+                    File.Delete(path_temp);
+                }
             }
 
             return ruta_update;
@@ -211,6 +215,10 @@ namespace ADWebIntegration
                         {
                             File.Delete(path_temp);
                         }
+                    }
+                    else
+                    {
+                        File.Delete(path_temp);
                     }
                 }
             }
@@ -323,7 +331,7 @@ namespace ADWebIntegration
 
                     //Eliminar aquellos que ya no están...
                     XmlNodeList lista_assemblies = AssembliesRoot.SelectNodes("Ensamblado");
-                    foreach (XmlNode ensamblado_item in lista_assemblies)
+                    foreach (XmlNode ensamblado_item in lista_assemblies.Cast<XmlNode>().ToList())
                     {
                         string assembly_id = ensamblado_item.SelectSingleNode("Nombre").InnerText;
                         if (!AssembliesIDs.Contains(assembly_id))
