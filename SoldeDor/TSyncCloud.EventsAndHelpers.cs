@@ -66,15 +66,15 @@ namespace SoldeDor
                 result.ResponseRawMessage = info;
                 _LaunchLogEvent("GetLastAppVersionInfo: Response: " + info, CSLogLevel.Info);
                 Resp_GetLastVersion_Updates_Normal res = JsonConvert.DeserializeObject<Resp_GetLastVersion_Updates_Normal>(info);
-                result.ErrorCode = Convert.ToInt32(res.ERR);
-                if (Convert.ToInt32(res.ERR) == 0)
+                result.ErrorCode = res.ERR;
+                if (res.ERR == 0)
                 {
                     result.VersionInfo = res.RES;
                 }
                 else
                 {
                     _LaunchLogEvent("GetLastAppVersionInfo: Error: " + res.ERR, CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener los modulos de la app", Convert.ToInt32(res.ERR)));
+                    _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener los modulos de la app", res.ERR));
                 }
             }
             catch (WSOperationException wse)
@@ -119,15 +119,15 @@ namespace SoldeDor
                 result.ResponseRawMessage = info;
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: Response: " + info, CSLogLevel.Info);
                 Resp_GetLastVersion_Updates_Normal res = JsonConvert.DeserializeObject<Resp_GetLastVersion_Updates_Normal>(info);
-                result.ErrorCode = Convert.ToInt32(res.ERR);
-                if (Convert.ToInt32(res.ERR) == 0)
+                result.ErrorCode = res.ERR;
+                if (res.ERR == 0)
                 {
                     result.VersionInfo = res.RES;
                 }
                 else
                 {
                     _LaunchLogEvent("GetLastAppModuleVersionInfo: Error: " + res.ERR, CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener los modulos de la app", Convert.ToInt32(res.ERR)));
+                    _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener los modulos de la app", res.ERR));
                 }
             }
             catch (WSOperationException wse)
@@ -169,11 +169,10 @@ namespace SoldeDor
             GetUserData_Result result = new GetUserData_Result();
             Dictionary<string, string> param = new Dictionary<string, string>() { { "UserName", username }, { "AppName", AppName }, { "AppVersion", AppVersion }, { "FunctionOptions", "" } };
             string resp = DorraTroFunction("CS_GetUserDataDetails", param);
-            string s = resp;
             try
             {
                 result.ResponseRawMessage = resp;
-                Resp_GetUserData_Normal res = JsonConvert.DeserializeObject<Resp_GetUserData_Normal>(s);
+                Resp_GetUserData_Normal res = JsonConvert.DeserializeObject<Resp_GetUserData_Normal>(resp);
                 if (res.ERR == 0)
                 {
                     result.ErrorCode = res.ERR;
@@ -183,7 +182,7 @@ namespace SoldeDor
                 {
                     result.ErrorCode = res.ERR;
                     _LaunchLogEvent("GetUserData: Error: " + res.ERR, CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", Convert.ToInt32(res.ERR)));
+                    _CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", res.ERR));
                 }
             }
             catch (Exception ex) when (!(ex is WSOperationException))
@@ -191,7 +190,7 @@ namespace SoldeDor
                 result.ErrorCode = -1;
                 result.ErrorMessage = "Error: " + ex.Message;
             }
-            result = (GetUserData_Result)_LoadErrorMessage(result);
+            result = _LoadErrorMessage(result);
             return result;
         }
         #endregion
@@ -476,7 +475,7 @@ namespace SoldeDor
         /// <returns></returns>
         public object Clone()
         {
-            return MemberwiseClone() as TSyncCloud;
+            return MemberwiseClone();
         }
 
         #endregion

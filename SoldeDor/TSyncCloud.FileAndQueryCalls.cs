@@ -164,7 +164,7 @@ namespace SoldeDor
                         resultado.ErrorCode = respstructure.ERR;
 
                         _LaunchLogEvent("DeleteFile: Error: " + respstructure.ERR, CSEventArgs.CSLogLevel.Error);
-                        _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", Convert.ToInt32(respstructure.ERR)));
+                        _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", respstructure.ERR));
                     }
                 }
                 catch (Exception ex) when (!(ex is WSOperationException))
@@ -336,7 +336,7 @@ namespace SoldeDor
                         resultado.ErrorCode = respstructure.ERR;
 
                         _LaunchLogEvent("FileExists: Error: " + respstructure.ERR, CSEventArgs.CSLogLevel.Error);
-                        _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", Convert.ToInt32(respstructure.ERR)));
+                        _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", respstructure.ERR));
                     }
                 }
                 catch (Exception ex) when (!(ex is WSOperationException))
@@ -765,16 +765,16 @@ namespace SoldeDor
             {
                 // The keys must match the parameter names that DorraTroFunction passes to
                 // ServerGetAccessControlField. Options is always sent empty here.
-                Dictionary<string, string> dictionarywserror = new Dictionary<string, string>();
-                dictionarywserror.Add("EncString", encstring);
-                dictionarywserror.Add("AuthData", authdata);
-                dictionarywserror.Add("AppName", AppName);
-                dictionarywserror.Add("AppVersion", AppVersion);
-                dictionarywserror.Add("FieldToReturn", fieldname);
-                dictionarywserror.Add("Options", sdata);
-                dictionarywserror.Add("FunctionOptions", sfunctionoptions);
+                Dictionary<string, string> CSFunctionData = new Dictionary<string, string>();
+                CSFunctionData.Add("EncString", encstring);
+                CSFunctionData.Add("AuthData", authdata);
+                CSFunctionData.Add("AppName", AppName);
+                CSFunctionData.Add("AppVersion", AppVersion);
+                CSFunctionData.Add("FieldToReturn", fieldname);
+                CSFunctionData.Add("Options", sdata);
+                CSFunctionData.Add("FunctionOptions", sfunctionoptions);
                 
-                string strsrvresp = DorraTroFunction("ServerGetAccessControlField", dictionarywserror);
+                string strsrvresp = DorraTroFunction("ServerGetAccessControlField", CSFunctionData);
 
                 string resultdec = strsrvresp;
                 if (MustEncryptData)
@@ -855,17 +855,17 @@ namespace SoldeDor
 
             try
             {
-                Dictionary<string, string> dictionarywserror = new Dictionary<string, string>();
-                dictionarywserror.Add("EncString", encstring);
-                dictionarywserror.Add("AuthData", authdata);
-                dictionarywserror.Add("AppName", AppName);
-                dictionarywserror.Add("AppVersion", AppVersion);
-                dictionarywserror.Add("FieldToReturn", fieldname);
-                dictionarywserror.Add("UserName", username);
-                dictionarywserror.Add("Options", sdata);
-                dictionarywserror.Add("FunctionOptions", sfunctionoptions);
+                Dictionary<string, string> CSFunctionData = new Dictionary<string, string>();
+                CSFunctionData.Add("EncString", encstring);
+                CSFunctionData.Add("AuthData", authdata);
+                CSFunctionData.Add("AppName", AppName);
+                CSFunctionData.Add("AppVersion", AppVersion);
+                CSFunctionData.Add("FieldToReturn", fieldname);
+                CSFunctionData.Add("UserName", username);
+                CSFunctionData.Add("Options", sdata);
+                CSFunctionData.Add("FunctionOptions", sfunctionoptions);
                 
-                string strsrvresp = DorraTroFunction("ServerGetAccessControlFieldOfUser", dictionarywserror);
+                string strsrvresp = DorraTroFunction("ServerGetAccessControlFieldOfUser", CSFunctionData);
 
                 string resultdec = strsrvresp;
                 if (MustEncryptData)
@@ -944,18 +944,18 @@ namespace SoldeDor
 
             try
             {
-                Dictionary<string, string> dictionarywserror = new Dictionary<string, string>();
-                dictionarywserror.Add("EncString", encstring);
-                dictionarywserror.Add("AuthData", authdata);
-                dictionarywserror.Add("AppName", AppName);
-                dictionarywserror.Add("AppVersion", AppVersion);
-                dictionarywserror.Add("FieldToReturn", fieldname);
-                dictionarywserror.Add("UserName", username);
-                dictionarywserror.Add("UserAppName", userappname);
-                dictionarywserror.Add("Options", sdata);
-                dictionarywserror.Add("FunctionOptions", sfunctionoptions);
+                Dictionary<string, string> CSFunctionData = new Dictionary<string, string>();
+                CSFunctionData.Add("EncString", encstring);
+                CSFunctionData.Add("AuthData", authdata);
+                CSFunctionData.Add("AppName", AppName);
+                CSFunctionData.Add("AppVersion", AppVersion);
+                CSFunctionData.Add("FieldToReturn", fieldname);
+                CSFunctionData.Add("UserName", username);
+                CSFunctionData.Add("UserAppName", userappname);
+                CSFunctionData.Add("Options", sdata);
+                CSFunctionData.Add("FunctionOptions", sfunctionoptions);
                 
-                string strsrvresp = DorraTroFunction("ServerGetAccessControlFieldOfUserAndApp", dictionarywserror);
+                string strsrvresp = DorraTroFunction("ServerGetAccessControlFieldOfUserAndApp", CSFunctionData);
 
                 string resultdec = strsrvresp;
                 if (MustEncryptData)
@@ -1036,17 +1036,17 @@ namespace SoldeDor
 
             try
             {
-                Dictionary<string, string> dictionarywserror = new Dictionary<string, string>();
-                dictionarywserror.Add("EncString", encstring);
-                dictionarywserror.Add("AuthData", authdata);
-                dictionarywserror.Add("AppName", AppName);
-                dictionarywserror.Add("AppVersion", AppVersion);
-                dictionarywserror.Add("FieldOfConnection", fieldname);
-                dictionarywserror.Add("ValueOfConnection", idvalue);
-                dictionarywserror.Add("Options", sdata);
-                dictionarywserror.Add("FunctionOptions", sfunctionoptions);
+                Dictionary<string, string> CSFunctionData = new Dictionary<string, string>();
+                CSFunctionData.Add("EncString", encstring);
+                CSFunctionData.Add("AuthData", authdata);
+                CSFunctionData.Add("AppName", AppName);
+                CSFunctionData.Add("AppVersion", AppVersion);
+                CSFunctionData.Add("FieldOfConnection", fieldname);
+                CSFunctionData.Add("ValueOfConnection", idvalue);
+                CSFunctionData.Add("Options", sdata);
+                CSFunctionData.Add("FunctionOptions", sfunctionoptions);
                 
-                string strsrvresp = DorraTroFunction("ServerGetConnectionDetails", dictionarywserror);
+                string strsrvresp = DorraTroFunction("ServerGetConnectionDetails", CSFunctionData);
 
                 string resultdec = strsrvresp;
                 if (MustEncryptData)
@@ -1055,9 +1055,8 @@ namespace SoldeDor
                 }
 
                 Responses.Resp_GetConnectionDetails_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_GetConnectionDetails_Normal>(resultdec);
-                // Convert.ToInt32 accepts the ERR value as the reply type holds it. A reply that
-                // cannot be converted ends up in the catch, leaving the empty dictionary.
-                if (Convert.ToInt32(respstructure.ERR) == 0)
+                // A reply that cannot be parsed ends up in the catch, leaving the empty dictionary.
+                if (respstructure.ERR == 0)
                 {
                     result = respstructure.VAL;
                 }
@@ -1124,10 +1123,8 @@ namespace SoldeDor
             Dictionary<int, string> result = new Dictionary<int, string>();
             try
             {
-                Dictionary<string,string> errormeslist = new Dictionary<string,string>();
-
                 // Error numbers come back as JSON string keys and are parsed into integers here.
-                errormeslist = JsonConvert.DeserializeObject<Dictionary<string, string>>(_WS.GetErrorMessageList(lang, ""));
+                Dictionary<string,string> errormeslist = JsonConvert.DeserializeObject<Dictionary<string, string>>(_WS.GetErrorMessageList(lang, ""));
 
                 foreach (var kv in errormeslist)
                 {
@@ -1155,9 +1152,7 @@ namespace SoldeDor
         {
             ZensaLor.Classes.GetUserAppConfig_Result result = new ZensaLor.Classes.GetUserAppConfig_Result();
 
-            string sfunctionoptions = "";
-
-            sfunctionoptions = JsonConvert.SerializeObject(new ZensaLor.Options.FunctionOptions(ZensaLor.Options.FunctionOptions.ReturnModeEnum.All, ZensaLor.Options.FunctionOptions.ReturnFormatEnum.JSON).GetStringOptions());
+            string sfunctionoptions = JsonConvert.SerializeObject(new ZensaLor.Options.FunctionOptions(ZensaLor.Options.FunctionOptions.ReturnModeEnum.All, ZensaLor.Options.FunctionOptions.ReturnFormatEnum.JSON).GetStringOptions());
 
             try
             {
@@ -1171,7 +1166,7 @@ namespace SoldeDor
                 Responses.Resp_GetUserAppConfig_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_GetUserAppConfig_Normal>(strsrvresp);
                 // ErrorCode and Configuracion are both copied before the error check, so on error
                 // Configuracion holds whatever CFG the reply carried.
-                result.ErrorCode = Convert.ToInt32(respstructure.ERR);
+                result.ErrorCode = respstructure.ERR;
                 result.Configuracion = respstructure.CFG;
 
                 if (result.ErrorCode != 0)
@@ -1202,7 +1197,7 @@ namespace SoldeDor
 
             // FunctionOptions is sent empty, unlike the other calls, and no encryption or auth
             // fields are sent.
-            Dictionary<string, string> dictionarywserror = new Dictionary<string, string>()
+            Dictionary<string, string> CSFunctionData = new Dictionary<string, string>()
                 {
                     {"AppName", AppName}
                     , {"AppVersion", AppVersion}
@@ -1210,14 +1205,12 @@ namespace SoldeDor
                 };
             // This call sits outside the try, so a failure in the request itself propagates to the
             // caller instead of becoming ErrorCode -1.
-            string responsetext = DorraTroFunction("CS_GetAppTables", dictionarywserror);
-
-            string responsetextdec = responsetext;
+            string responsetext = DorraTroFunction("CS_GetAppTables", CSFunctionData);
 
             try
             {
-                resultado.ResponseRawMessage = responsetextdec;
-                Responses.Resp_GetAppTables_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_GetAppTables_Normal>(responsetextdec);
+                resultado.ResponseRawMessage = responsetext;
+                Responses.Resp_GetAppTables_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_GetAppTables_Normal>(responsetext);
                 if (respstructure.ERR == 0)
                 {
                     resultado.ErrorCode = respstructure.ERR;
@@ -1242,7 +1235,7 @@ namespace SoldeDor
 
                     _LaunchLogEvent("GetAppTables: Error: " + respstructure.ERR, CSEventArgs.CSLogLevel.Error);
                     // This exception, if thrown, passes the catch below and reaches the caller.
-                    _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", Convert.ToInt32(respstructure.ERR)));
+                    _CheckAndLaunchGeneralException(new ZensaLor.Classes.WSOperationException("Error al obtener datos", respstructure.ERR));
                 }
             }
             catch (Exception ex) when (!(ex is WSOperationException))

@@ -101,8 +101,7 @@ namespace SoldeDor
 								// otherwise the original decryption error is rethrown.
 								try
 								{
-									Dictionary<string, string> D = new Dictionary<string, string>();
-									D = JsonConvert.DeserializeObject<Dictionary<string, string>>(TextoRespuesta);
+									JsonConvert.DeserializeObject<Dictionary<string, string>>(TextoRespuesta);
 								}
 								catch
 								{
@@ -157,7 +156,7 @@ namespace SoldeDor
 
 			// Every path ends here so the result's message matches its final ErrorCode, including
 			// the successful shortcuts.
-			LR = (Login_Result)_LoadErrorMessage(LR);
+			LR = _LoadErrorMessage(LR);
 			
 
 			return LR;
@@ -246,12 +245,10 @@ namespace SoldeDor
 
 				Resp_GetRecords_Normal RLN = Newtonsoft.Json.JsonConvert.DeserializeObject<Resp_GetRecords_Normal>(TextoRespuesta);
 
-				GRR.ErrorCode = Convert.ToInt32(RLN.ERR);
-				if (Convert.ToInt32(RLN.ERR) == 0)
+				GRR.ErrorCode = RLN.ERR;
+				if (RLN.ERR == 0)
 				{
 					var Valores = new List<Dictionary<string, string>>();
-
-					Valores = new List<Dictionary<string, string>>();
 					foreach (var R in RLN.VA)
 					{
 						Dictionary<string, string> Cols = new Dictionary<string, string>();
@@ -278,7 +275,7 @@ namespace SoldeDor
 				else
 				{
 					_LaunchLogEvent("GetData: Error: " + RLN.ERR, CSEventArgs.CSLogLevel.Error);
-					_CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", Convert.ToInt32(RLN.ERR)));
+					_CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", RLN.ERR));
 				}
 			}
 			catch (WSOperationException ex)
@@ -408,8 +405,8 @@ namespace SoldeDor
 				Resp_SaveRecords_Normal RLN = Newtonsoft.Json.JsonConvert.DeserializeObject<Resp_SaveRecords_Normal>(TextoRespuesta);
 
 
-				RV.ErrorCode = Convert.ToInt32(RLN.ERR);
-				if (Convert.ToInt32(RLN.ERR) == 0)
+				RV.ErrorCode = RLN.ERR;
+				if (RLN.ERR == 0)
 				{
 					// Results are filled only when ERR is 0; on error the returned object holds
 					// just the code.
@@ -428,7 +425,7 @@ namespace SoldeDor
 				else
 				{
 					_LaunchLogEvent("SaveData: Error: " + RLN.ERR, CSEventArgs.CSLogLevel.Error);
-					_CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", Convert.ToInt32(RLN.ERR)));
+					_CheckAndLaunchGeneralException(new WSOperationException("Error al obtener datos", RLN.ERR));
 				}
 
 			}

@@ -31,12 +31,11 @@ namespace SoldeDor
                 {"FunctionOptions", "" }
             };
 
-            var b = DorraTroFunction("CS_GetAppTableDef", CSFunctionData);
-            string rawresponse = b;
+            string rawresponse = DorraTroFunction("CS_GetAppTableDef", CSFunctionData);
 
             try
             {
-                res.ResponseRawMessage = b;
+                res.ResponseRawMessage = rawresponse;
 
                 var r = JsonConvert.DeserializeObject<Resp_GetAppTableDef_Normal>(rawresponse);
 
@@ -63,7 +62,7 @@ namespace SoldeDor
                     _LaunchLogEvent("GetAppTableDef: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
                     // Logs first, then hands the error to the general exception handler; if that
                     // throws, the exception passes the catch below and reaches the caller.
-                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener datos", Convert.ToInt32(r.ERR)));
+                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al obtener datos", r.ERR));
                 }
 
             }
@@ -88,19 +87,18 @@ namespace SoldeDor
 
             var res = new CSClasses.GetAppTablesListOnly_Result();
 
-            var tmp = new Dictionary<string, string>
+            var CSFunctionData = new Dictionary<string, string>
             {
                 { "AppName", AppName },
                 { "AppVersion", AppVersion },
                 { "FunctionOptions", "" }
             };
 
-            var b = DorraTroFunction("CS_GetAppTablesOnly", tmp);
-            var rawresponse = b;
+            string rawresponse = DorraTroFunction("CS_GetAppTablesOnly", CSFunctionData);
 
             try
             {
-                res.ResponseRawMessage = b;
+                res.ResponseRawMessage = rawresponse;
 
                 // Save data locally in a class
                 var r = JsonConvert.DeserializeObject<Resp_GetAppTablesOnly_Normal>(rawresponse);
@@ -116,7 +114,7 @@ namespace SoldeDor
                     res.ErrorCode = r.ERR;
 
                     _LaunchLogEvent("GetAppTablesOnly: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener datos", Convert.ToInt32(r.ERR)));
+                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al obtener datos", r.ERR));
                 }
 
             }
@@ -153,7 +151,7 @@ namespace SoldeDor
 
                 // Part count rounds up: 1,200,000 / 524288 is about 2.29, so 3 parts. An empty
                 // stream gives 0 parts, the loop never runs and no upload call is made.
-                var numberofparts = Convert.ToInt32(Math.Ceiling(System.Convert.ToDouble(stFichero.Length / (double)sizeOfPart)));
+                var numberofparts = Convert.ToInt32(Math.Ceiling(stFichero.Length / (double)sizeOfPart));
 
                 data.Add("WSFileID", "");
                 data.Add("WSFilePart", 0);
@@ -194,7 +192,7 @@ namespace SoldeDor
                     // past the bytes just read.
                     OnCSFileUploadProgress(this, new CSEvents.CSFileTransferProgressArguments("UPDATE " + AppID + (string.IsNullOrEmpty(ModuleID) ? "" : " - " + ModuleID), "", i, sizeOfPart, bufferFichero.Length, stFichero.Length, stFichero.Position, tag));
 
-                    var tmp = new Dictionary<string, object>
+                    var CSFunctionData = new Dictionary<string, object>
                     {
                         { "App", AppID },
                         { "Module", ModuleID },
@@ -205,12 +203,11 @@ namespace SoldeDor
                         { "FunctionOptions", opcionesstring }
                     };
 
-                    var b = DorraTroFunction("UPD_UploadAppModuleUpdate", tmp);
-                    string rawresponse = b;
+                    string rawresponse = DorraTroFunction("UPD_UploadAppModuleUpdate", CSFunctionData);
 
                     try
                     {
-                        res.ResponseRawMessage = b;
+                        res.ResponseRawMessage = rawresponse;
 
                         var r = JsonConvert.DeserializeObject<Resp_UploadFile_Normal>(rawresponse);
 
@@ -243,7 +240,7 @@ namespace SoldeDor
                         else
                         {
                             _LaunchLogEvent("UploadAppUpdate: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
-                            _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener datos", Convert.ToInt32(r.ERR)));
+                            _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al obtener datos", r.ERR));
                             res.ErrorCode = r.ERR;
                             res.FileID = "";
                             res.Finished = false;
@@ -354,12 +351,11 @@ namespace SoldeDor
                         { "FunctionOptions", opcionesstring }
                     };
 
-                    var b = DorraTroFunction("UPD_DownloadAppModuleUpdate", CSFunctionData);
-                    string rawresponse = b;
+                    string rawresponse = DorraTroFunction("UPD_DownloadAppModuleUpdate", CSFunctionData);
 
                     try
                     {
-                        res.ResponseRawMessage = b;
+                        res.ResponseRawMessage = rawresponse;
 
                         Resp_DownloadFile_Normal r = JsonConvert.DeserializeObject<Resp_DownloadFile_Normal>(rawresponse);
 
@@ -396,7 +392,7 @@ namespace SoldeDor
                         {
                             endofdownload = true;
                             _LaunchLogEvent("DownloadLastAppUpdate: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
-                            _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al descargar la actualizacion", Convert.ToInt32(r.ERR)));
+                            _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al descargar la actualizacion", r.ERR));
                             res.ErrorCode = r.ERR;
 
                             // The flag is already set; the break leaves the loop at once without
@@ -466,7 +462,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetAllAppModules: AppVersion: " + AppVersion, CSEvents.CSLogLevel.DebugVerbose);
                 _LaunchLogEvent("GetAllAppModules: FunctionOptionsEnc: " + opcionesstring, CSEvents.CSLogLevel.DebugVerbose);
 
-                var tmp = new Dictionary<string, object>
+                var CSFunctionData = new Dictionary<string, object>
                 {
                         { "App", App },
                         { "LocalVersion", version.ToString(4) },
@@ -475,20 +471,17 @@ namespace SoldeDor
                         { "FunctionOptions", opcionesstring }
                 };
 
-                var b = DorraTroFunction("UPD_GetAllAppModules", tmp);
-                var rawresponse = b;
-                res.ResponseRawMessage = b;
+                string rawresponse = DorraTroFunction("UPD_GetAllAppModules", CSFunctionData);
+                res.ResponseRawMessage = rawresponse;
 
-                _LaunchLogEvent("GetAllAppModules: Response: " + b, CSEvents.CSLogLevel.DebugVerbose);
+                _LaunchLogEvent("GetAllAppModules: Response: " + rawresponse, CSEvents.CSLogLevel.DebugVerbose);
 
                 // Save data locally in a class
                 var r = JsonConvert.DeserializeObject<Resp_GetAllAppModules_Updates_Normal>(rawresponse);
 
-                // The code is converted to Int32 here, unlike the table calls that assign it
-                // directly.
-                res.ErrorCode = Convert.ToInt32(r.ERR);
+                res.ErrorCode = r.ERR;
 
-                if (Convert.ToInt32(r.ERR) == 0)
+                if (r.ERR == 0)
                 {
                     foreach (var item in r.RES)
                     {
@@ -511,7 +504,7 @@ namespace SoldeDor
                 else
                 {
                     _LaunchLogEvent("GetAllAppModules: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener los modulos de la app", Convert.ToInt32(r.ERR)));
+                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al obtener los modulos de la app", r.ERR));
                 }
 
             }
@@ -561,7 +554,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetAllAppVersions: AppVersion: " + AppVersion, CSEvents.CSLogLevel.DebugVerbose);
                 _LaunchLogEvent("GetAllAppVersions: FunctionOptionsEnc: " + opcionesstring, CSEvents.CSLogLevel.DebugVerbose);
 
-                var tmp = new Dictionary<string, object>
+                var CSFunctionData = new Dictionary<string, object>
                 {
                         { "App", App },
                         { "GetBetaUpdates", getbetas },
@@ -569,18 +562,17 @@ namespace SoldeDor
                         { "FunctionOptions", opcionesstring }
                 };
 
-                var b = DorraTroFunction("UPD_GetAllAppVersions", tmp);
-                var rawresponse = b;
-                res.ResponseRawMessage = b;
+                string rawresponse = DorraTroFunction("UPD_GetAllAppVersions", CSFunctionData);
+                res.ResponseRawMessage = rawresponse;
 
-                _LaunchLogEvent("GetAllAppVersions: Response: " + b, CSEvents.CSLogLevel.DebugVerbose);
+                _LaunchLogEvent("GetAllAppVersions: Response: " + rawresponse, CSEvents.CSLogLevel.DebugVerbose);
 
                 // Save data locally in a class
                 var r = JsonConvert.DeserializeObject<Resp_GetAllVersions_Updates_Normal>(rawresponse);
 
-                res.ErrorCode = Convert.ToInt32(r.ERR);
+                res.ErrorCode = r.ERR;
 
-                if (Convert.ToInt32(r.ERR) == 0)
+                if (r.ERR == 0)
                 {
                     // The version list is passed through as received, with no beta filtering on
                     // the client side.
@@ -589,7 +581,7 @@ namespace SoldeDor
                 else
                 {
                     _LaunchLogEvent("GetAllAppVersions: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener los modulos de la app", Convert.ToInt32(r.ERR)));
+                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al obtener los modulos de la app", r.ERR));
                 }
 
             }
@@ -637,7 +629,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetAllAppModuleVersions: AppVersion: " + AppVersion, CSEvents.CSLogLevel.DebugVerbose);
                 _LaunchLogEvent("GetAllAppModuleVersions: FunctionOptionsEnc: " + opcionesstring, CSEvents.CSLogLevel.DebugVerbose);
 
-                var tmp = new Dictionary<string, object>
+                var CSFunctionData = new Dictionary<string, object>
                 {
                         { "App", App },
                         { "Module", Module },
@@ -647,18 +639,17 @@ namespace SoldeDor
                         { "FunctionOptions", opcionesstring }
                 };
 
-                var b = DorraTroFunction("UPD_GetAllAppModuleVersions", tmp);
-                var rawresponse = b;
-                res.ResponseRawMessage = b;
+                string rawresponse = DorraTroFunction("UPD_GetAllAppModuleVersions", CSFunctionData);
+                res.ResponseRawMessage = rawresponse;
 
-                _LaunchLogEvent("GetAllAppModuleVersions: Response: " + b, CSEvents.CSLogLevel.DebugVerbose);
+                _LaunchLogEvent("GetAllAppModuleVersions: Response: " + rawresponse, CSEvents.CSLogLevel.DebugVerbose);
 
                 // Save data locally in a class
                 var r = JsonConvert.DeserializeObject<Resp_GetAllVersions_Updates_Normal>(rawresponse);
 
-                res.ErrorCode = Convert.ToInt32(r.ERR);
+                res.ErrorCode = r.ERR;
 
-                if (Convert.ToInt32(r.ERR) == 0)
+                if (r.ERR == 0)
                 {
                     // Same response shape as the app version list, scoped to one module.
                     res.Versiones = r.RES;
@@ -666,7 +657,7 @@ namespace SoldeDor
                 else
                 {
                     _LaunchLogEvent("GetAllAppModuleVersions: Error: " + r.ERR, CSEvents.CSLogLevel.Error);
-                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException($"Error al obtener los modulos de la app", Convert.ToInt32(r.ERR)));
+                    _CheckAndLaunchGeneralException(new CSClasses.WSOperationException("Error al obtener los modulos de la app", r.ERR));
                 }
 
             }

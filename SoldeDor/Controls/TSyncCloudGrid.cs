@@ -946,9 +946,7 @@ namespace SoldeDor.Controls
                         cNueva.ValueType = typeof(bool);
                         break;
                     case TSyncCloudField.SyncCloudFieldType.ButtonCell:
-                        var b = new DataGridViewButtonColumn();
-
-                        cNueva = b;
+                        cNueva = new DataGridViewButtonColumn();
                         break;
                     case TSyncCloudField.SyncCloudFieldType.DateTime:
                         cNueva = new DataGridViewTextBoxColumn();
@@ -963,11 +961,11 @@ namespace SoldeDor.Controls
                         cNueva = new DataGridViewComboBoxColumn();
                         var lst_valores_opciones = this.DorraTroOptions.WSClient.GetComboValuesOfField(campo);
 
-                        ((cNueva as DataGridViewComboBoxColumn) as DataGridViewComboBoxColumn).DataPropertyName = "Valor";
-                        ((cNueva as DataGridViewComboBoxColumn) as DataGridViewComboBoxColumn).DisplayMember = "Texto";
+                        (cNueva as DataGridViewComboBoxColumn).DataPropertyName = "Valor";
+                        (cNueva as DataGridViewComboBoxColumn).DisplayMember = "Texto";
                         foreach (var itm in lst_valores_opciones)
                         {
-                            ((cNueva as DataGridViewComboBoxColumn) as DataGridViewComboBoxColumn).Items.Add(itm);
+                            (cNueva as DataGridViewComboBoxColumn).Items.Add(itm);
                         }
                         break;
                     default:

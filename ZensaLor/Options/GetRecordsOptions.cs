@@ -388,7 +388,7 @@ namespace ZensaLor.Options
         {
             // Shallow copy. The filter, sort and field lists, the limit and the delegate are
             // shared with the original, so adding to one also adds to the other.
-            return this.MemberwiseClone() as GetRecordsOptions;
+            return this.MemberwiseClone();
         }
 
         #region Funciones internas
