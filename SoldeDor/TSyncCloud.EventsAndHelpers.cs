@@ -67,7 +67,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetLastAppVersionInfo: Response: " + info, CSLogLevel.Info);
                 Resp_GetLastVersion_Updates_Normal res = JsonConvert.DeserializeObject<Resp_GetLastVersion_Updates_Normal>(info);
                 result.ErrorCode = res.ERR;
-                if (res.ERR == 0)
+                if (res.ERR == ConstantesCS.CS_ERR_OK)
                 {
                     result.VersionInfo = res.RES;
                 }
@@ -120,7 +120,7 @@ namespace SoldeDor
                 _LaunchLogEvent("GetLastAppModuleVersionInfo: Response: " + info, CSLogLevel.Info);
                 Resp_GetLastVersion_Updates_Normal res = JsonConvert.DeserializeObject<Resp_GetLastVersion_Updates_Normal>(info);
                 result.ErrorCode = res.ERR;
-                if (res.ERR == 0)
+                if (res.ERR == ConstantesCS.CS_ERR_OK)
                 {
                     result.VersionInfo = res.RES;
                 }
@@ -173,7 +173,7 @@ namespace SoldeDor
             {
                 result.ResponseRawMessage = resp;
                 Resp_GetUserData_Normal res = JsonConvert.DeserializeObject<Resp_GetUserData_Normal>(resp);
-                if (res.ERR == 0)
+                if (res.ERR == ConstantesCS.CS_ERR_OK)
                 {
                     result.ErrorCode = res.ERR;
                     result.UserData = res.RES;

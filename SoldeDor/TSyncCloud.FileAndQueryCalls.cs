@@ -155,7 +155,7 @@ namespace SoldeDor
                     Responses.Resp_DeleteFile_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_DeleteFile_Normal>(responsetextdec);
                     // ERR 0 means success. Any other value is stored in the result and reported as
                     // a WSOperationException carrying that code.
-                    if (respstructure.ERR == 0)
+                    if (respstructure.ERR == ConstantesCS.CS_ERR_OK)
                     {
                         resultado.ErrorCode = respstructure.ERR;
                     }
@@ -325,7 +325,7 @@ namespace SoldeDor
                     // which sets ErrorCode to -1. The WSOperationException thrown by
                     // _CheckAndLaunchGeneralException below goes on to the outer handler.
                     Responses.Resp_FileExists_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_FileExists_Normal>(responsetextdec);
-                    if (respstructure.ERR == 0)
+                    if (respstructure.ERR == ConstantesCS.CS_ERR_OK)
                     {
                         resultado.ErrorCode = respstructure.ERR;
                         // Existe is read only when ERR is 0. On error it keeps its default value.
@@ -482,7 +482,7 @@ namespace SoldeDor
                         res.ResponseRawMessage = _DecryptIfNeeded(responsetext, _encdetails);
                         Resp_UploadFile_Normal r = JsonConvert.DeserializeObject<Resp_UploadFile_Normal>(res.ResponseRawMessage);
                         res.ErrorCode = r.ERR;
-                        if (r.ERR == 0)
+                        if (r.ERR == ConstantesCS.CS_ERR_OK)
                         {
                             data["WSFileID"] = r.RES.FileID;
                             if (r.RES.Finished)
@@ -585,7 +585,7 @@ namespace SoldeDor
                         res.ResponseRawMessage = _DecryptIfNeeded(responsetext, _encdetails);
                         Resp_DownloadFile_Normal r = JsonConvert.DeserializeObject<Resp_DownloadFile_Normal>(res.ResponseRawMessage);
                         res.ErrorCode = r.ERR;
-                        if (r.ERR == 0)
+                        if (r.ERR == ConstantesCS.CS_ERR_OK)
                         {
                             byte[] fileBytes = Convert.FromBase64String(r.RES.FileData);
                             stDestino.Write(fileBytes, 0, fileBytes.Length);
@@ -667,7 +667,7 @@ namespace SoldeDor
                     resultado.ResponseRawMessage = _DecryptIfNeeded(responsetext, _encdetails);
                     Resp_GetListOfFiles_Normal respstructure = JsonConvert.DeserializeObject<Resp_GetListOfFiles_Normal>(resultado.ResponseRawMessage);
                     resultado.ErrorCode = respstructure.ERR;
-                    if (respstructure.ERR == 0)
+                    if (respstructure.ERR == ConstantesCS.CS_ERR_OK)
                     {
                         foreach (Resp_DownloadFile_Record f in respstructure.RES)
                         {
@@ -788,7 +788,7 @@ namespace SoldeDor
 
                 // Convert.ToInt32 throws on non-numeric ERR text. That exception goes to the catch
                 // and the method returns an empty string.
-                if (desresult.ContainsKey("ERR") && Convert.ToInt32(desresult["ERR"]) == 0)
+                if (desresult.ContainsKey("ERR") && Convert.ToInt32(desresult["ERR"]) == ConstantesCS.CS_ERR_OK)
                 {
                     result = desresult.ContainsKey("VAL") ? desresult["VAL"] : "";
                 }
@@ -877,7 +877,7 @@ namespace SoldeDor
                 // successful reply with no VAL.
                 Dictionary<string, string> desresult = JsonConvert.DeserializeObject<Dictionary<string, string>>(resultdec);
 
-                if (desresult.ContainsKey("ERR") && Convert.ToInt32(desresult["ERR"]) == 0)
+                if (desresult.ContainsKey("ERR") && Convert.ToInt32(desresult["ERR"]) == ConstantesCS.CS_ERR_OK)
                 {
                     result = desresult.ContainsKey("VAL") ? desresult["VAL"] : "";
                 }
@@ -967,7 +967,7 @@ namespace SoldeDor
                 // successful reply with no VAL.
                 Dictionary<string, string> desresult = JsonConvert.DeserializeObject<Dictionary<string, string>>(resultdec);
 
-                if (desresult.ContainsKey("ERR") && Convert.ToInt32(desresult["ERR"]) == 0)
+                if (desresult.ContainsKey("ERR") && Convert.ToInt32(desresult["ERR"]) == ConstantesCS.CS_ERR_OK)
                 {
                     result = desresult.ContainsKey("VAL") ? desresult["VAL"] : "";
                 }
@@ -1056,7 +1056,7 @@ namespace SoldeDor
 
                 Responses.Resp_GetConnectionDetails_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_GetConnectionDetails_Normal>(resultdec);
                 // A reply that cannot be parsed ends up in the catch, leaving the empty dictionary.
-                if (respstructure.ERR == 0)
+                if (respstructure.ERR == ConstantesCS.CS_ERR_OK)
                 {
                     result = respstructure.VAL;
                 }
@@ -1169,7 +1169,7 @@ namespace SoldeDor
                 result.ErrorCode = respstructure.ERR;
                 result.Configuracion = respstructure.CFG;
 
-                if (result.ErrorCode != 0)
+                if (result.ErrorCode != ConstantesCS.CS_ERR_OK)
                 {
                     _LaunchLogEvent("GetUserAppConfig: Error: " + result.ToString(), CSEventArgs.CSLogLevel.Error);
                     // The WSOperationException raised here is caught by its own catch just below
@@ -1211,7 +1211,7 @@ namespace SoldeDor
             {
                 resultado.ResponseRawMessage = responsetext;
                 Responses.Resp_GetAppTables_Normal respstructure = JsonConvert.DeserializeObject<Responses.Resp_GetAppTables_Normal>(responsetext);
-                if (respstructure.ERR == 0)
+                if (respstructure.ERR == ConstantesCS.CS_ERR_OK)
                 {
                     resultado.ErrorCode = respstructure.ERR;
                     foreach (var item in respstructure.RES)

@@ -380,7 +380,7 @@ namespace SoldeDor
             // buffered data may not be on disk and the file may still be locked for reading.
             stfichero.Close();
             //Comprobamos la suma SHA, si procede
-            if (resultado.ErrorCode == 0 && !String.IsNullOrEmpty(resultado.SHA))
+            if (resultado.ErrorCode == ConstantesCS.CS_ERR_OK && !String.IsNullOrEmpty(resultado.SHA))
             {
                 using (FileStream fs = ficheroDestino.OpenRead())
                 {

@@ -117,7 +117,7 @@ namespace SoldeDor
 
 						LR.ErrorCode = RLN.ERR;
 					
-						if (RLN.ERR == 0)
+						if (RLN.ERR == ConstantesCS.CS_ERR_OK)
 						{
 							LR.UserToken = RLN.TOK;
 							_Token = RLN.TOK;
@@ -144,13 +144,13 @@ namespace SoldeDor
 				}
 				else
 				{
-					LR.ErrorCode = 0;
+					LR.ErrorCode = ConstantesCS.CS_ERR_OK;
 					LR.ValidLogin = true;
 				}
 			}
 			else
 			{
-				LR.ErrorCode = 0;
+				LR.ErrorCode = ConstantesCS.CS_ERR_OK;
 				LR.ValidLogin = true;
 			}
 
@@ -246,7 +246,7 @@ namespace SoldeDor
 				Resp_GetRecords_Normal RLN = Newtonsoft.Json.JsonConvert.DeserializeObject<Resp_GetRecords_Normal>(TextoRespuesta);
 
 				GRR.ErrorCode = RLN.ERR;
-				if (RLN.ERR == 0)
+				if (RLN.ERR == ConstantesCS.CS_ERR_OK)
 				{
 					var Valores = new List<Dictionary<string, string>>();
 					foreach (var R in RLN.VA)
@@ -406,7 +406,7 @@ namespace SoldeDor
 
 
 				RV.ErrorCode = RLN.ERR;
-				if (RLN.ERR == 0)
+				if (RLN.ERR == ConstantesCS.CS_ERR_OK)
 				{
 					// Results are filled only when ERR is 0; on error the returned object holds
 					// just the code.

@@ -41,7 +41,7 @@ namespace SoldeDor
 
                 // Campos is created only on success; on error it keeps whatever the result class
                 // starts with.
-                if (r.ERR == 0)
+                if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                 {
                     res.ErrorCode = r.ERR;
 
@@ -103,7 +103,7 @@ namespace SoldeDor
                 // Save data locally in a class
                 var r = JsonConvert.DeserializeObject<Resp_GetAppTablesOnly_Normal>(rawresponse);
 
-                if (r.ERR == 0)
+                if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                 {
                     res.ErrorCode = r.ERR;
                     // The table list is handed over as received from the server.
@@ -211,7 +211,7 @@ namespace SoldeDor
 
                         var r = JsonConvert.DeserializeObject<Resp_UploadFile_Normal>(rawresponse);
 
-                        if (r.ERR == 0)
+                        if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                         {
 
                             // The server assigns the FileID on the first part; every later part
@@ -359,7 +359,7 @@ namespace SoldeDor
 
                         Resp_DownloadFile_Normal r = JsonConvert.DeserializeObject<Resp_DownloadFile_Normal>(rawresponse);
 
-                        if (r.ERR == 0)
+                        if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                         {
                             // Each part's data comes Base64 encoded and is written to the
                             // destination at its current position, in the order received.
@@ -481,7 +481,7 @@ namespace SoldeDor
 
                 res.ErrorCode = r.ERR;
 
-                if (r.ERR == 0)
+                if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                 {
                     foreach (var item in r.RES)
                     {
@@ -572,7 +572,7 @@ namespace SoldeDor
 
                 res.ErrorCode = r.ERR;
 
-                if (r.ERR == 0)
+                if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                 {
                     // The version list is passed through as received, with no beta filtering on
                     // the client side.
@@ -649,7 +649,7 @@ namespace SoldeDor
 
                 res.ErrorCode = r.ERR;
 
-                if (r.ERR == 0)
+                if (r.ERR == CSClasses.ConstantesCS.CS_ERR_OK)
                 {
                     // Same response shape as the app version list, scoped to one module.
                     res.Versiones = r.RES;

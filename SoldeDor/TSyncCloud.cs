@@ -48,7 +48,7 @@ namespace SoldeDor {
                             GetRecordsOptions opts = new GetRecordsOptions();
                             // This passes "0" as LastSyncTableID with default options.
                             GetRecords_Result data = WSClient.GetData(campo.Opciones.TableName, "0", opts);
-                            if (data.ErrorCode == 0) {
+                            if (data.ErrorCode == ConstantesCS.CS_ERR_OK) {
                                 string LabelExpr = campo.Opciones.TextFieldExpression;
                                 foreach (Dictionary<string, string> d in data.Valores) {
                                     // A record that lacks the key field still produces an option,
@@ -272,12 +272,12 @@ namespace SoldeDor {
         /// <summary>
         /// The default packet size is 524288 bytes (512 KiB).
         /// </summary>
-        private long _MaxFileTransferPacket = 524288L;
+        private long _MaxFileTransferPacket = (long)ConstantesCS.DefaultMaxPacketSizes.KB_512;
         public long MaxFileTransferPacket {
             get { return _MaxFileTransferPacket; } set {
                 // Only values from 1 to 10485760 (10 MiB) are accepted. Any value outside that
                 // range is ignored without an error, and the previous size is kept.
-                if (value > 0 && value <= 10485760L) {
+                if (value > 0 && value <= (long)ConstantesCS.DefaultMaxPacketSizes.MB_10) {
                     _MaxFileTransferPacket = value;
                 }
             }

@@ -647,7 +647,7 @@ namespace SoldeDor
             GetLastVersionInfo_Updates_Result R = _GetLastAppModuleVersionInfo(AppID,ModuleID, LocalVersion, AppLocalVersion, IsBetaUpdate);
             // Only code 0 counts as success. Any other code stops the download before anything is
             // written.
-            if (R.ErrorCode == 0)
+            if (R.ErrorCode == ConstantesCS.CS_ERR_OK)
             {
                 // The beta flag is passed again so the exact download looks in the same set the
                 // lookup used.
@@ -736,7 +736,7 @@ namespace SoldeDor
             // hash it. Without this, the sum could be taken over data that is not yet complete.
             fs.Close();
             //Si s'ha descargat de forma correcta i tenim un shavalue, el comparem amb el del fitxer
-            if (R.ErrorCode == 0)
+            if (R.ErrorCode == ConstantesCS.CS_ERR_OK)
             {
                 if (!string.IsNullOrEmpty(R.SHA))
                 {
@@ -829,7 +829,7 @@ namespace SoldeDor
             // Same lookup then download order as the FileInfo version, but writes to the caller's
             // stream. The stream is neither closed nor hashed here.
             GetLastVersionInfo_Updates_Result R = _GetLastAppModuleVersionInfo(AppID, ModuleID, LocalVersion, AppLocalVersion, IsBetaUpdate);
-            if (R.ErrorCode == 0)
+            if (R.ErrorCode == ConstantesCS.CS_ERR_OK)
             {
                 return DownloadAppModuleUpdate(stDestino, AppID, ModuleID, R.VersionInfo.GetVersion(),IsBetaUpdate, tag);
             }

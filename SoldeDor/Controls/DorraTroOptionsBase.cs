@@ -579,7 +579,7 @@ namespace SoldeDor.Controls
                     System.Windows.Forms.Application.DoEvents();
                     // An empty last-sync date is sent as "0".
                     retorno = WSClient.GetData(TableName, (string.IsNullOrEmpty(LSD) ? "0" : LSD), opts);
-                    if (retorno.ErrorCode == 0)
+                    if (retorno.ErrorCode == ConstantesCS.CS_ERR_OK)
                     {
                         // Field definitions are refreshed only after a successful fetch, and
                         // GetFieldDefinitions serves the cached copy once loaded.

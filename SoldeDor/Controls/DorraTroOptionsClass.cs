@@ -123,7 +123,7 @@ namespace SoldeDor.Controls
         {
             OnDataLoading.Invoke(this, new EventArgs());
             GetRecords_Result res = this.GetData(this.WSClient, this.TableName, opts, LSD);
-            if (res.ErrorCode != 0)
+            if (res.ErrorCode != ConstantesCS.CS_ERR_OK)
             {
                 OnCSLoadingDataError.Invoke(this, new CSGridErrorEventArgs(res.ErrorCode, res.ErrorMessage));
             }
@@ -150,7 +150,7 @@ namespace SoldeDor.Controls
         internal static bool _CheckSaveResult(object sender, SaveRecords_Result res, OnCSGridErrorEventHandler evento)
         {
             var fallo = res.Valores.FirstOrDefault(v => v.Status != ConstantesCS.RES_ERR_OK.ToString());
-            if (res.ErrorCode == 0 && res.Valores.Count > 0 && fallo == null)
+            if (res.ErrorCode == ConstantesCS.CS_ERR_OK && res.Valores.Count > 0 && fallo == null)
             {
                 return true;
             }

@@ -292,7 +292,7 @@ namespace SoldeDor.Controls
 
             GetRecords_Result dataresult = this.DorraTroOptions.GetData(_LastGetRecordsOptions, this._LastSyncDateTime);
             Application.DoEvents();
-            if (dataresult.ErrorCode == 0)
+            if (dataresult.ErrorCode == ConstantesCS.CS_ERR_OK)
             {
                 // When new records exist a full reload runs instead, and that reload restarts the
                 // timer itself; otherwise the timer is restarted here.
@@ -577,7 +577,7 @@ namespace SoldeDor.Controls
 
                     var res = this.DorraTroOptions.GetData(opts);
                     Application.DoEvents();
-                    if (res.ErrorCode == 0)
+                    if (res.ErrorCode == ConstantesCS.CS_ERR_OK)
                     {
                         // The sync marker from this load is what the timer later sends to ask only
                         // for records newer than it.

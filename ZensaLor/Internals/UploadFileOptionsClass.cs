@@ -19,7 +19,7 @@ namespace ZensaLor.Internals
 		/// <summary>
 		/// The default maximum packet size is 1024 * 512 = 524288 bytes, which is 512 KiB.
 		/// </summary>
-		public long MaxFilePacket { get; set; } = 1024 * 512;
+		public long MaxFilePacket { get; set; } = (long)ConstantesCS.DefaultMaxPacketSizes.KB_512;
 		public bool DocmanagerCompatible { get; set; }
 		public ConstantesCS.ModoNombreFichero ModoNombre { get; set; }
 		public ConstantesCS.ModoAccionFicheros ModoAccion { get; set; }
