@@ -9,7 +9,7 @@ namespace ADWebIntegration
     public static class GlobalVars
     {
         public static ElementoBindingClass ElementoBinding = new ElementoBindingClass();
-        public static ModoAppEnum ModoApp = ModoAppEnum.Updater;
+        public static ModoAppEnum ModoApp = ModoAppEnum.SinArgumentos;
         public static string ArgumentoApp = "";
         /// <summary>
         /// False once SetValidezArgumento has reported an error about the argument.

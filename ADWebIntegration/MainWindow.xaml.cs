@@ -41,7 +41,7 @@ namespace ADWebIntegration
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            GlobalVars.ModoApp = !string.IsNullOrEmpty(GlobalVars.ArgumentoApp) ? ModoAppEnum.Admin : ModoAppEnum.Updater;
+            GlobalVars.ModoApp = !string.IsNullOrEmpty(GlobalVars.ArgumentoApp) ? ModoAppEnum.ConArgumentos : ModoAppEnum.SinArgumentos;
             GlobalVars.ElementoBinding.ModoAppChanged();
 
             SetTexts("Cargando información...", "");
@@ -67,7 +67,7 @@ namespace ADWebIntegration
             {
                 _CheckModulesUpdates();
 
-                if (GlobalVars.ModoApp == ModoAppEnum.Admin)
+                if (GlobalVars.ModoApp == ModoAppEnum.ConArgumentos)
                 {
                     //Carga los ensamblados
                     _LoadExternalAssemblies();

@@ -8,8 +8,6 @@ namespace ADWebIntegration
     public enum ModoAppEnum
     {
         ConArgumentos,
-        SinArgumentos,
-        Admin = ConArgumentos,
-        Updater = SinArgumentos
+        SinArgumentos
     }
 }

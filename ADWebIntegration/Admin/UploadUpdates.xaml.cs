@@ -44,7 +44,7 @@ namespace ADWebIntegration.Admin
                 GlobalFunctions.GetResourceTypeMethod(_TipoCS, "SetUrl").Invoke(_WS, new object[] { txtWSUrl.Text });
                 Type tipoFichero = GlobalFunctions.GetResourceType("CS", "SoldeDor.UpdatesFileTypesEnum");
                 var tipos = new List<Type> { typeof(string), typeof(string), typeof(Version), tipoFichero, typeof(string), typeof(bool), typeof(string), typeof(string), typeof(string) };
-                var valores = new List<object> { txtFilePath.Text, txtAppName.Text, Version.Parse(txtVersion.Text), Enum.ToObject(tipoFichero, cmbFileTpe.SelectedIndex),
+                var valores = new List<object> { txtFilePath.Text, txtAppName.Text, Version.Parse(txtVersion.Text), Enum.ToObject(tipoFichero, cmbFileType.SelectedIndex),
                     txtExtension.Text, chkIsbeta.IsChecked == true, txtUpdateInfo.Text, txtChangeLog.Text, txtDescription.Text };
                 string metodo = "UploadAppUpdate";
                 if (rdIsModule.IsChecked == true)
@@ -89,12 +89,12 @@ namespace ADWebIntegration.Admin
                     case ".dll":
                         // Index 0 is the "Assembly" item and index 1 is "Other", so reordering the
                         // combo box items breaks this mapping.
-                        cmbFileTpe.SelectedIndex = 0;
+                        cmbFileType.SelectedIndex = 0;
                         FileVersionInfo _Archivo_Exe = FileVersionInfo.GetVersionInfo(_File.FullName);
                         txtVersion.Text = string.Format("{0}.{1}.{2}.{3}", _Archivo_Exe.FileMajorPart, _Archivo_Exe.FileMinorPart, _Archivo_Exe.FileBuildPart, _Archivo_Exe.FilePrivatePart);
                         break;
                     default:
-                        cmbFileTpe.SelectedIndex = 1;
+                        cmbFileType.SelectedIndex = 1;
                         txtVersion.Text = "";
                         break;
                 }
