@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel.Design;
-using ZensaLor.Internals;
 
 namespace ZensaLor.Controls
 {
@@ -15,23 +14,5 @@ namespace ZensaLor.Controls
 	public class CSValuesForFieldCollectionEditor : CollectionEditor
 	{
 		public CSValuesForFieldCollectionEditor() : base(typeof(List<OptionValues>)) { }
-	}
-}
-
-namespace ZensaLor.Internals
-{
-	public class CSFilterDetailCollectionEditor : CollectionEditor
-	{
-		public CSFilterDetailCollectionEditor() : base(typeof(List<FilterDetails>)) { }
-	}
-
-	public class CSOrderFieldCollectionEditor : CollectionEditor
-	{
-		public CSOrderFieldCollectionEditor() : base(typeof(List<GetOptions_OrderField>)) { }
-	}
-
-	public class CSFilterCollectionEditor : CollectionEditor
-	{
-		public CSFilterCollectionEditor() : base(typeof(List<GetOptions_Filter>)) { }
 	}
 }
