@@ -525,7 +525,7 @@ namespace SoldeDor.Controls
                                 ctrl_value = ((TextBox)ctrl_actual).Text;
                                 break;
                         }
-                        ((Dictionary<string, object>)retorno.Row).Add(fieldname, ctrl_value);
+                        retorno.Row.Add(fieldname, ctrl_value);
                     }
                 }
             }

@@ -432,7 +432,7 @@ namespace SoldeDor.Controls
                 var x = this.DorraTroOptions.ShowDataForm(row);
                 if (x.IsOK)
                 {
-                    _EditRow((Dictionary<string, object>)x.Row, e.RowIndex);
+                    _EditRow(x.Row, e.RowIndex);
                 }
             }
         }
